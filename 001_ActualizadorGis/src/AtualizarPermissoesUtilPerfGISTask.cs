@@ -8,7 +8,7 @@ namespace ActualizadorGis
     /// <summary>
     /// Runs the permissions executable against the row's main database with one list file.
     /// </summary>
-    public class AtualizarPermissoesUtilPerfGISTask : ProcessTasque2
+    public class AtualizarPermissoesUtilPerfGISTask : ProcessTasque
     {
         private readonly DataRow _carteira;
         private readonly string _pathEXE;
@@ -34,8 +34,8 @@ namespace ActualizadorGis
                 "/s:\"{0}\" /d:\"{1}\" /u:\"{2}\" /p:\"{3}\" /f:\"{4}\"",
                 _carteira["servidor"].ToString(),
                 _carteira["bd"].ToString(),
-                executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.BDOSUtilizador).ToString(),
-                executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.BDOSPassword).ToString(),
+                executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.UtilizadorBD).ToString(),
+                executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.PassUtilBD).ToString(),
                 _pathTXT
             );
         }
@@ -43,7 +43,7 @@ namespace ActualizadorGis
         protected override TasqueResultEnum ExecutarTasque(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode, out string log)
         {
             TasqueResultEnum result = base.ExecutarTasque(executionInfo, executionMode, out log);
-            if (result == TasqueResultEnum.Executed)
+            if (result == TasqueResultEnum.Sucesso)
             {
                 // On success the base log is replaced with a short confirmation.
                 log = String.Format("Ficheiro de permissões \"{0}\" processado com sucesso.", Path.GetFileName(_pathTXT));

@@ -39,7 +39,7 @@ namespace ActualizadorGis
 	    {
             this.Clear();
 
-            if (executionMode == TasqueExecutionModeEnum.RunAndWait)
+            if (executionMode == TasqueExecutionModeEnum.Executar)
             {
                 // Sorted by folder name, so tools run in ordinal key order, for example
                 // PERMISSOES_10 before PERMISSOES_9.
@@ -86,7 +86,7 @@ namespace ActualizadorGis
 
                 if (pairs.Count > 0)
                 {
-                    DataTable tblCarteiras = (DataTable)executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.TabelasDeCarteirasTodas);
+                    DataTable tblCarteiras = (DataTable)executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.Carteiras);
 
                     foreach (DataRow carteira in tblCarteiras.Rows)
                     {
@@ -129,15 +129,15 @@ namespace ActualizadorGis
             }
             else
             {
-                if (executionMode == TasqueExecutionModeEnum.RunAndWait)
+                if (executionMode == TasqueExecutionModeEnum.Executar)
                 {
-                    ComponentesZip cmpZips = (ComponentesZip)executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.InstaladorComponentesZIP);
+                    ComponentesZip cmpZips = (ComponentesZip)executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.VersaoAInstalar);
                     // Still reports Executed, so having nothing to apply is not treated as a
                     // failure.
                     log = String.Format("GWActualizaPermissoes não necessita ser executado nesta versão {0}.", cmpZips == null ? "" : cmpZips.Versao.ToString());
                 }
             }
-            return TasqueResultEnum.Executed;
+            return TasqueResultEnum.Sucesso;
         }
 
 

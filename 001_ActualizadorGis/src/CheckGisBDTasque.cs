@@ -22,7 +22,7 @@ namespace ActualizadorGis
 
         protected override void DefinirParametrosAntesDeExecutar(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode)
         {
-            if (executionMode == TasqueExecutionModeEnum.RunAndWait)
+            if (executionMode == TasqueExecutionModeEnum.Executar)
             {
                 bool lInstalacaoOffline = executionInfo.GetPropertyValue<ExecucaoInfoPropertyEnum, bool>(ExecucaoInfoPropertyEnum.InstalacaoOffline);
                 string pathOffline = executionInfo.GetPropertyValue<ExecucaoInfoPropertyEnum, string>(ExecucaoInfoPropertyEnum.InstalacaoOfflineBasePath);
@@ -55,7 +55,7 @@ namespace ActualizadorGis
             }
             // Set in every mode, while Texto is set only in RunAndWait.
             this.ConnInfo = new SqlConnInfo(_carteira["servidor"].ToString(), _carteira["bd"].ToString(),
-                executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.BDOSUtilizador).ToString(), executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.BDOSPassword).ToString());
+                executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.UtilizadorBD).ToString(), executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.PassUtilBD).ToString());
             this.ConnInfo.Pooling = false;
         }
 

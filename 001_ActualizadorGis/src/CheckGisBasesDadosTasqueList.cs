@@ -28,7 +28,7 @@ namespace ActualizadorGis
             }
 
             DataTable carteiras;
-            carteiras = (DataTable)executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.TabelasDeCarteirasTodas);
+            carteiras = (DataTable)executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.Carteiras);
 
             foreach (DataRow carteira in carteiras.Rows)
             {

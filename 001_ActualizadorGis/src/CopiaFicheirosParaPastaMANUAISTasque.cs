@@ -27,9 +27,9 @@ namespace ActualizadorGis
         protected override TasqueResultEnum ExecutarTasque(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode, out string log)
         {
             log = "";
-            if (executionMode == TasqueExecutionModeEnum.Build)
+            if (executionMode == TasqueExecutionModeEnum.Testar)
             {
-                return TasqueResultEnum.Skiped;
+                return TasqueResultEnum.NaoExecutado;
             }
             log += Environment.NewLine;
             string pastaManuaisUnzip = Path.Combine(HardCodedInfo.PastaTemp, NOME_PASTA_MANUAIS);
@@ -114,7 +114,7 @@ namespace ActualizadorGis
             {
                 log += String.Format("Nada a colocar na pasta de manuais {0}", Environment.NewLine);
             }
-            return TasqueResultEnum.Executed;
+            return TasqueResultEnum.Sucesso;
         }
     }
 }

@@ -29,8 +29,8 @@ namespace ActualizadorGis
         protected override TasqueResultEnum ExecutarTasque(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode, out string log)
         {
             log = "";
-            if (executionMode == TasqueExecutionModeEnum.Simulacao) {
-                return TasqueResultEnum.Ignorado;
+            if (executionMode == TasqueExecutionModeEnum.Testar) {
+                return TasqueResultEnum.NaoExecutado;
             }
             
             foreach (var sourceFile in System.IO.Directory.GetFiles(HardCodedInfo.PastaTemp))
@@ -62,7 +62,7 @@ namespace ActualizadorGis
                 }
             }
 
-            return TasqueResultEnum.TerminouSucesso;
+            return TasqueResultEnum.Sucesso;
         }
     }
 }

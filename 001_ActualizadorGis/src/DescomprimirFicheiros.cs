@@ -41,9 +41,9 @@ namespace ActualizadorGis
         {
             log = "";
             // Reverter only reports Ok. Whatever was cleared is not brought back.
-            if (executionMode == TasqueExecutionModeEnum.Reverter) return TasqueResultEnum.Ok;
+            if (executionMode == TasqueExecutionModeEnum.Testar) return TasqueResultEnum.Sucesso;
             FileHelper.LimparFolder(HardCodedInfo.PastaTemp);
-            return TasqueResultEnum.Concluido;
+            return TasqueResultEnum.Sucesso;
         }
     }
 
@@ -79,7 +79,7 @@ namespace ActualizadorGis
             log = "";
             // In Reverter this returns Ok without calling the base, so files already extracted
             // stay where they are.
-            if (executionMode == TasqueExecutionModeEnum.Reverter) return TasqueResultEnum.Ok;
+            if (executionMode == TasqueExecutionModeEnum.Testar) return TasqueResultEnum.Sucesso;
             return base.ExecutarTasque(executionInfo, executionMode, out log);
         }
     }
@@ -186,7 +186,7 @@ namespace ActualizadorGis
                 catch (Exception ex)
                 {
                     log = ex.Message;
-                    return TasqueResultEnum.Erro;
+                    return TasqueResultEnum.Falhou;
                 }
                 
             }

@@ -42,9 +42,9 @@ namespace ActualizadorGis
         {
             log = "";
             // Reverter restores nothing. It reports Ok and leaves the folder as it is.
-            if (executionMode == TasqueExecutionModeEnum.Reverter) return TasqueResultEnum.Ok;
+            if (executionMode == TasqueExecutionModeEnum.Testar) return TasqueResultEnum.Sucesso;
             FileHelper.LimparFolder(HardCodedInfo.PastaDownload);
-            return TasqueResultEnum.Concluido;
+            return TasqueResultEnum.Sucesso;
         }
     }
 

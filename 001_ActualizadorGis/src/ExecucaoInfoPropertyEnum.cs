@@ -48,7 +48,18 @@ namespace ActualizadorGis
         FEBDName,
         FEBDUser,
         FEBDUserPW,
-        FEBDPodeCorrerTask
+        FEBDPodeCorrerTask,
+
+        IdCliente,
+        PastaImagensServidor,
+        PastaImagensPadraoRelativoComputadorLocal,
+        FazBackup,
+        ConnectionNSP,
+        Codigo,
+        Password,
+        ServidorCOMGISParam,
+        ServidorCOMRunOrders,
+        ServidorCOMI2SSRV
     }
 
 }

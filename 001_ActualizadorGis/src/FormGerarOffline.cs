@@ -135,12 +135,10 @@ namespace ActualizadorGis
 
                             // Versions below 15.0.0000.0000 get the 12.4 reporting runtime, newer
                             // ones 12.7.
-                            bool GWversionLowerThan150 = componenteDest.Versao.CompareTo(new VersaoGIS("15.0.0000.0000")) < 0;
-
-                            string nomeCRRuntime = GWversionLowerThan150 ? "CRRuntime_12_4_mlb.msi" : "CRRuntime_12_7_mlb.msi";
+                            string nomeCRRuntime = HardCodedInfo.NomeCRRuntime(componenteDest.Versao);
                             // Saved in the download folder so it is moved to the destination with
                             // the other downloads.
-                            gt.ListaTarefas.AddTasque(new DownloadFileTasque("https://updates.example/GISWINDOWS/UPDATES/RECURSOS/" + nomeCRRuntime, Path.Combine(HardCodedInfo.PastaDownload, nomeCRRuntime)), true, true);
+                            gt.ListaTarefas.AddTasque(new DownloadFileTasque(HardCodedInfo.UrlRecursos(nomeCRRuntime), Path.Combine(HardCodedInfo.PastaDownload, nomeCRRuntime)), true, true);
                
                             //Apagar tudo da pasta download (1º parte)
                             foreach (string fichApagar in Directory.GetFiles(HardCodedInfo.PastaDownload, "*", SearchOption.AllDirectories))
@@ -162,12 +160,12 @@ namespace ActualizadorGis
                             using (MostraProgressoForm mostraProgressoForm = new MostraProgressoForm(Text, this))
                             {
                                 mostraProgressoForm.Size = new System.Drawing.Size(500, 300);
-                                res = gt.ExecutarUpgrade(TasqueExecutionModeEnum.Light, mostraProgressoForm);
+                                res = gt.ExecutarUpgrade(TasqueExecutionModeEnum.Executar, mostraProgressoForm);
                             }
 
                             // On failure the task log is shown and the dialog stays open; files
                             // already downloaded stay in the download folder.
-                            if (res.Result != TasqueResultEnum.Concluded)
+                            if (res.Result != TasqueResultEnum.Sucesso)
                             {
                                 MessageBox.Show(this, res.Log, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 e.Cancel = true;

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using GWCommonNET;
-using GWCommonNET.Helpers;
-using mirovan.Dll.DataBase;
 using System.IO;
 using System.ServiceProcess;
 using CommonNET;
-using CommonNET.Instalador;
 
 namespace ActualizadorGis {
     /// <summary>
@@ -486,15 +483,15 @@ namespace ActualizadorGis {
             listaTarefas.Executar(execInfo, modo);
 
             //Se foi executado em modo Real
-            if(modo == TasqueExecutionModeEnum.Real) {
+            if(modo == TasqueExecutionModeEnum.Executar) {
 
                
                 //Desabilitar tarefas executadas
                 foreach (ITasque tsk in listaTarefas) {                    
                     // In a real run, successful or partly successful tasks are switched off so
                     // that running again repeats only the failed or pending ones.
-                    if(tsk.ExecutionResultInfo.Result == TasqueResultEnum.Succeed
-                    || tsk.ExecutionResultInfo.Result == TasqueResultEnum.PartialSucceed) {
+                    if(tsk.ExecutionResultInfo.Result == TasqueResultEnum.Sucesso
+                    || tsk.ExecutionResultInfo.Result == TasqueResultEnum.ConcluiuComErros) {
                         tsk.ExecutarTarefa = false;
                     }
                 }
@@ -509,7 +506,7 @@ namespace ActualizadorGis {
 
         private void preparaLogs(TasqueExecutionModeEnum modo, MostraProgressoForm mpf) {
             //Log
-            if (modo == TasqueExecutionModeEnum.Real) {
+            if (modo == TasqueExecutionModeEnum.Executar) {
                 // Real runs log to the updaters folder together with the execution details.
                 // Simulated runs write to the temporary folder instead, so they leave no trace
                 // beside the real logs.

@@ -34,9 +34,9 @@ namespace ActualizadorGis
             log = "";
             // This path is never used.
             string fullFilename = Path.Combine(executionInfo.GetPropertyValue(_pastaId).ToString(), _servico);
-            if (executionMode == TasqueExecutionModeEnum.Simulacao)
+            if (executionMode == TasqueExecutionModeEnum.Testar)
             {
-                return TasqueResultEnum.Ignorado;
+                return TasqueResultEnum.NaoExecutado;
             }
             else
             {
@@ -48,7 +48,7 @@ namespace ActualizadorGis
                     service.Start();
                 }
             }
-            return TasqueResultEnum.TerminouSucesso;            
+            return TasqueResultEnum.Sucesso;            
         }
     }
 }

@@ -33,8 +33,8 @@ namespace ActualizadorGis
         protected override TasqueResultEnum ExecutarTasque(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode, out string log)
         {
             log = "";
-            if (executionMode == TasqueExecutionModeEnum.Simulacao) {
-                return TasqueResultEnum.Ignorado;
+            if (executionMode == TasqueExecutionModeEnum.Testar) {
+                return TasqueResultEnum.NaoExecutado;
             }            
             return base.ExecutarTasque(executionInfo, executionMode, out log);
         }

@@ -7,7 +7,6 @@ using Microsoft.Win32;
 using System.Data;
 using System.Data.OleDb;
 using System.Text;
-using CommonLib;
 using GWCommonNET;
 using COMAdmin;
 using ICSharpCode.SharpZipLib.Zip;
@@ -39,7 +38,7 @@ namespace ActualizadorGis
 
             // Each row in this table is a client database. Only rows whose "carteira_pode"
             // converts to true get a script task, and each such row gets one.
-            DataTable carteiras = (DataTable)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.CarteirasToRevisdar);
+            DataTable carteiras = (DataTable)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.Carteiras);
 
             foreach (DataRow carteira in carteiras.Rows)
             {
@@ -57,7 +56,7 @@ namespace ActualizadorGis
 
             // A dry run leaves the downloaded and unzipped files in place. Only a real execution
             // clears them.
-            if (executionMode == TasqueExecutionModeEnum.RealExecution)
+            if (executionMode == TasqueExecutionModeEnum.Executar)
             {
                 // Cleanup errors are swallowed, so a locked or missing file cannot change the
                 // result returned from the child tasks.
@@ -107,7 +106,7 @@ namespace ActualizadorGis
 
             // Old downloads are wiped only in a real run, so no leftover zip from an earlier run
             // gets unzipped. A dry run deletes nothing but still builds the download tasks.
-            if (executionMode == TasqueExecutionModeEnum.RealExecution)
+            if (executionMode == TasqueExecutionModeEnum.Executar)
             {
                 foreach (string file in Directory.GetFiles(HardCodedInfo.PastaDownloadScriptsExtra, "*.*", SearchOption.AllDirectories))
                 {
@@ -227,7 +226,7 @@ namespace ActualizadorGis
         {
             // The script text is read only in a real execution. A dry run prepares the connection
             // but leaves Texto unset.
-            if (executionMode == TasqueExecutionModeEnum.RealExecution)
+            if (executionMode == TasqueExecutionModeEnum.Executar)
             {
                 bool installOffline = executionInfo.GetPropertyValue<ExecucaoInfoPropertyEnum, bool>(ExecucaoInfoPropertyEnum.InstalacaoOffline);
                 string backupBasePath = executionInfo.GetPropertyValue<ExecucaoInfoPropertyEnum, string>(ExecucaoInfoPropertyEnum.InstalacaoOfflineBasePath);
@@ -239,7 +238,7 @@ namespace ActualizadorGis
                 if (Convert.ToBoolean(_carteira["BD_PC"]))
                 {
                     string descComando;
-                    ActualizadorGisInterop.GISPCHelper.GetCarteiraKeyCommand(HardCodedInfo.CS, executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UserSistema).ToString(), _carteira["servidor"].ToString(), _carteira["bd"].ToString(), out descComando);
+                    ActualizadorGisInterop.GISPCHelper.GetCarteiraKeyCommand(HardCodedInfo.CS, executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.IdCliente).ToString(), _carteira["servidor"].ToString(), _carteira["bd"].ToString(), out descComando);
                     // The file is read with the system ANSI code page. A script saved in another
                     // encoding may have its non-ASCII characters changed.
                     Texto = string.Format("{0}{1}GO{1}{2}", descComando, Environment.NewLine, File.ReadAllText(_scriptPath, System.Text.Encoding.Default));
@@ -253,8 +252,8 @@ namespace ActualizadorGis
             // from the client row. Both are converted with ToString, so DBNull yields an empty
             // string.
             ConnInfo = new SqlConnInfo(_carteira["servidor"].ToString(), _carteira["bd"].ToString()
-                , executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.SqlUserOuAutenIntegradaWin).ToString()
-                , executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.SqlUserPassOuAutenIntegradaWin).ToString());
+                , executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UtilizadorBD).ToString()
+                , executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.PassUtilBD).ToString());
             //não pedimos ao user a opção de guardar pooling, por isso desligar manualmente!
             ConnInfo.Pooling = false;
         }
@@ -311,17 +310,17 @@ namespace ActualizadorGis
             log = "";
             // Only SimulacaoExecucao is checked here. Any other mode, including real execution,
             // runs the process.
-            if (executionMode == TasqueExecutionModeEnum.SimulacaoExecucao)
+            if (executionMode == TasqueExecutionModeEnum.Testar)
             {
                 if (!File.Exists(Comando))
                 {
                     log = string.Format("O serviço {0} não existe.", Comando);
-                    return TasqueResultEnum.ExecucaoFalhou;
+                    return TasqueResultEnum.Falhou;
                 }
             }
             else
                 return base.ExecutarTasque(executionInfo, executionMode, out log);
-            return TasqueResultEnum.ExecucaoComSucesso;
+            return TasqueResultEnum.Sucesso;
         }
     }
     public class SetupGwServerTasque : ProcessTasque
@@ -379,17 +378,17 @@ namespace ActualizadorGis
         protected override ActualizadorGis.TasqueResultEnum ExecutarTasque(ActualizadorGis.ITasqueExecutionInfo executionInfo, ActualizadorGis.TasqueExecutionModeEnum executionMode, out string log)
         {
             log = "";
-            if (executionMode == TasqueExecutionModeEnum.SimulacaoExecucao)
+            if (executionMode == TasqueExecutionModeEnum.Testar)
             {
                 if (!File.Exists(Comando))
                 {
                     log = string.Format("O ficheiro {0} não existe.", Comando);
-                    return TasqueResultEnum.ExecucaoFalhou;
+                    return TasqueResultEnum.Falhou;
                 }
             }
             else
                 return base.ExecutarTasque(executionInfo, executionMode, out log);
-            return TasqueResultEnum.ExecucaoComSucesso;
+            return TasqueResultEnum.Sucesso;
         }
     }
     public class RegistarDLLTasque : RegSvr32Tasque
@@ -483,7 +482,7 @@ namespace ActualizadorGis
             log = "";
 
             StringBuilder sbLog = new StringBuilder();
-            TasqueResultEnum retVal = TasqueResultEnum.ExecucaoComSucesso;
+            TasqueResultEnum retVal = TasqueResultEnum.Sucesso;
 
             try
 	        {		        
@@ -560,14 +559,14 @@ namespace ActualizadorGis
                 if (appInfoFrom == null)
                 {
                     sbLog.AppendLine(string.Format("COMApp com o Nome {0} não encontrada!", FromCOMPlusApp));
-                    retVal = TasqueResultEnum.ExecucaoFalhou;
+                    retVal = TasqueResultEnum.Falhou;
                 }
                 // A missing application marks a failure but does not return. The component cases
                 // below still decide the log and can override retVal.
                 if (appInfoTo == null)
                 {
                     sbLog.AppendLine(string.Format("COMApp com o Nome {0} não encontrada!", ToCOMPlusApp));
-                    retVal = TasqueResultEnum.ExecucaoFalhou;
+                    retVal = TasqueResultEnum.Falhou;
                 }
 
 
@@ -575,18 +574,18 @@ namespace ActualizadorGis
                 if (!existeCom && !existeComAppDestino)
                 {
                     sbLog.AppendLine(string.Format("Component \"{0}\" não encontrado!", comAppName));
-                    retVal = TasqueResultEnum.ExecucaoFalhou;
+                    retVal = TasqueResultEnum.Falhou;
                 }
                 else if(!existeCom && existeComAppDestino == true)
                 {
                     sbLog.AppendLine(string.Format("Component \"{0}\" já se encontra no destino!", COMCLSIDToMoveAlias));
-                    retVal = TasqueResultEnum.ExecucaoComSucesso;
+                    retVal = TasqueResultEnum.Sucesso;
                 }
                 else if (existeCom && existeComAppDestino == true)
                 {
                     sbLog.AppendLine(string.Format("Component \"{0}\" encontrado em \"{1}\" e \"{2}\"!"
                         , comAppName, FromCOMPlusApp, ToCOMPlusApp));
-                    retVal = TasqueResultEnum.ExecucaoFalhou;
+                    retVal = TasqueResultEnum.Falhou;
                 }
                 else if (existeCom && existeComAppDestino == false)
                 {
@@ -595,7 +594,7 @@ namespace ActualizadorGis
                     {
                         // In this branch both applications exist, because a component was found in
                         // the source. So appInfoFrom and appInfoTo are not null here.
-                        if (executionMode == TasqueExecutionModeEnum.RealExecution)
+                        if (executionMode == TasqueExecutionModeEnum.Executar)
                         {
                             object comToMove = COMCLSIDToMove;
                             // MoveComponents takes the CLSID by ref as an object, so it is boxed
@@ -614,7 +613,7 @@ namespace ActualizadorGis
                     {
                         sbLog.AppendLine(string.Format("Error a mover Component \"{0}\" de \"{1}\" para \"{2}\". Error Msg: {3}"
                             , comAppName, appInfoFrom.Name, appInfoTo.Name, ex.Message));
-                        retVal = TasqueResultEnum.ExecucaoFalhou;
+                        retVal = TasqueResultEnum.Falhou;
                     }
                 }
 
@@ -623,7 +622,7 @@ namespace ActualizadorGis
 	        catch (Exception ex)
 	        {
 		        log = ex.ToString();
-		        return TasqueResultEnum.ExecucaoFalhou;
+		        return TasqueResultEnum.Falhou;
 	        }
 	        finally
 	        {
@@ -675,7 +674,7 @@ namespace ActualizadorGis
                 if (string.IsNullOrEmpty(COMPlusAppName))
                 {
                     sbLog.AppendLine(string.Format("Nome da COM+ App a criar não indicado!"));
-                    return TasqueResultEnum.ExecucaoFalhou;
+                    return TasqueResultEnum.Falhou;
                 }
 
                 COMAdminCatalogCollection apps = (COMAdminCatalogCollection)cat.GetCollection("Applications");
@@ -687,18 +686,18 @@ namespace ActualizadorGis
                         sbLog.AppendLine(string.Format("\"{0}\" já existe.", COMPlusAppName));
                         // An existing application with the same name, compared without regard to
                         // case, is reported as already done. Its properties are not updated.
-                        return TasqueResultEnum.JaEstaFeito;
+                        return TasqueResultEnum.Sucesso;
                     }
                 }
 
-                if (executionMode == TasqueExecutionModeEnum.RealExecution)
+                if (executionMode == TasqueExecutionModeEnum.Executar)
                 {
                     ICatalogObject catObj = (ICatalogObject)apps.Add();
                     //set properties
                     catObj.set_Value("Name", COMPlusAppName);
                     catObj.set_Value("ApplicationAccessChecksEnabled", false);
-                    catObj.set_Value("Identity", ((String)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UserSistema)));
-                    catObj.set_Value("Password", ((String)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UserSistemaPass)));
+                    catObj.set_Value("Identity", ((String)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UtilizadorCOM)));
+                    catObj.set_Value("Password", ((String)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.PasswUtilizadCOM)));
                     if (ThreeGigSupportEnabled)
                     {
                         catObj.set_Value("3GigSupportEnabled", true);
@@ -715,12 +714,12 @@ namespace ActualizadorGis
                     // calls Add or SaveChanges.
                     apps.SaveChanges();
                 }
-                return TasqueResultEnum.ExecucaoComSucesso;
+                return TasqueResultEnum.Sucesso;
             }
             catch (Exception ex)
             {
                 log = ex.ToString();
-                return TasqueResultEnum.ExecucaoFalhou;
+                return TasqueResultEnum.Falhou;
             }
             finally
             {
@@ -753,7 +752,7 @@ namespace ActualizadorGis
                 if (string.IsNullOrEmpty(COMPlusAppName))
                 {
                     sbLog.AppendLine(string.Format("Nome da COM+ App a remover não indicado!"));
-                    return TasqueResultEnum.ExecucaoFalhou;
+                    return TasqueResultEnum.Falhou;
                 }
 
                 COMAdminCatalogCollection apps = (COMAdminCatalogCollection)cat.GetCollection("Applications");
@@ -778,20 +777,20 @@ namespace ActualizadorGis
                     sbLog.AppendLine(string.Format("\"{0}\" não encontrada.", COMPlusAppName));
                     // A missing application counts as already done, so running the removal twice
                     // is not a failure.
-                    return TasqueResultEnum.JaEstaFeito;
+                    return TasqueResultEnum.Sucesso;
                 }
 
-                if (executionMode == TasqueExecutionModeEnum.RealExecution)
+                if (executionMode == TasqueExecutionModeEnum.Executar)
                 {
                     apps.Remove(index);
                     apps.SaveChanges();
                 }
-                return TasqueResultEnum.ExecucaoComSucesso;
+                return TasqueResultEnum.Sucesso;
             }
             catch (Exception ex)
             {
                 log = ex.ToString();
-                return TasqueResultEnum.ExecucaoFalhou;
+                return TasqueResultEnum.Falhou;
             }
             finally
             {
@@ -830,7 +829,7 @@ namespace ActualizadorGis
         protected override void DefinirParametrosAntesDeExecutar(ActualizadorGis.ITasqueExecutionInfo executionInfo, ActualizadorGis.TasqueExecutionModeEnum executionMode)
         {
             Clear();
-            DataTable carteiras = (DataTable)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.CarteirasToRevisdar);
+            DataTable carteiras = (DataTable)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.Carteiras);
             // Unlike the scripts list, every row is added here, with no "carteira_pode" check.
             foreach (DataRow carteira in carteiras.Rows)
             {

@@ -61,7 +61,7 @@ namespace ActualizadorGis
         {
             log = "";
             StringBuilder logContentBuilder = new StringBuilder();
-            TasqueResultEnum retorno = TasqueResultEnum.TerminouSucesso;
+            TasqueResultEnum retorno = TasqueResultEnum.Sucesso;
 
             try
             {
@@ -131,7 +131,7 @@ namespace ActualizadorGis
                             // test to see if the process exists
                             Process.GetProcessById(int.Parse(ComAppInstance.PID));
 
-                            if (executionMode == TasqueExecutionModeEnum.Valido)
+                            if (executionMode == TasqueExecutionModeEnum.Executar)
                             {
                                 ComAdCatalog.ShutdownApplicationInstances(ref oComAppInstance);
                                 logContentBuilder.AppendLine(String.Format("A parar COMApp Instance »» Name: {0}; Key: {1}; InstanceID: {2}; PID: {3}", item.Value.Name, item.Value.Key, ComAppInstance.InstanceID, ComAppInstance.PID));
@@ -154,18 +154,18 @@ namespace ActualizadorGis
                                 logContentBuilder.AppendLine(String.Format("Zombie COMApp Instance »» Name: {0}; Key: {1}; InstanceID: {2}; PID: {3}", item.Value.Name, item.Value.Key, ComAppInstance.InstanceID, ComAppInstance.PID));
                             }
 
-                            retorno = TasqueResultEnum.TerminouComAvisos;
+                            retorno = TasqueResultEnum.ConcluiuComErros;
                         }
                         catch (Exception ex)
                         {
                             logContentBuilder.AppendLine(String.Format("COMApp Name: {0}; Key: {1}; InstanceID: {2}; PID: {3}; Error Msg: {4}", item.Value.Name, item.Value.Key, ComAppInstance.InstanceID, ComAppInstance.PID, ex.Message));
-                            retorno = TasqueResultEnum.TerminouComAvisos;
+                            retorno = TasqueResultEnum.ConcluiuComErros;
                         }
                     }
 
                     try
                     {
-                        if( executionMode == TasqueExecutionModeEnum.Valido)
+                        if( executionMode == TasqueExecutionModeEnum.Executar)
                         {
                             // The whole application is shut down even after its instances have
                             // been stopped, to catch instances the catalog did not list.
@@ -187,12 +187,12 @@ namespace ActualizadorGis
                         {
                             logContentBuilder.AppendLine(String.Format("Zombie COMApp Instance »» Name: {0}; Key: {1}", item.Value.Name, item.Value.Key));
                         }
-                        retorno = TasqueResultEnum.TerminouComAvisos;
+                        retorno = TasqueResultEnum.ConcluiuComErros;
                     }
                     catch (Exception ex)
                     {
                         logContentBuilder.AppendLine(String.Format("COMApp »» Name: {0}; Key: {1}; Error Msg: {2}", item.Value.Name, item.Value.Key, ex.Message));
-                        retorno = TasqueResultEnum.TerminouComAvisos;
+                        retorno = TasqueResultEnum.ConcluiuComErros;
                     }
                 }
 
@@ -221,7 +221,7 @@ namespace ActualizadorGis
                                 try {
                                     // In simulation mode nothing is killed and hadZombies stays
                                     // false, so the loop exits after the first pass.
-                                    if (executionMode == TasqueExecutionModeEnum.Valido)
+                                    if (executionMode == TasqueExecutionModeEnum.Executar)
                                     {
                                         hadZombies = true;
                                         zumbi.Kill();
@@ -231,7 +231,7 @@ namespace ActualizadorGis
                                 catch (Exception ex)
                                 {
                                     logContentBuilder.AppendLine(String.Format("COMApp »» Name: {0}; Key: {1}; Error Msg: {2}", COMAppInfoLst[appid].Name, COMAppInfoLst[appid].Key, ex.Message));
-                                    retorno = TasqueResultEnum.TerminouComAvisos;
+                                    retorno = TasqueResultEnum.ConcluiuComErros;
                                 }
                             }
                         }
@@ -253,7 +253,7 @@ namespace ActualizadorGis
                             {
                                 try
                                 {
-                                    if (executionMode == TasqueExecutionModeEnum.Valido)
+                                    if (executionMode == TasqueExecutionModeEnum.Executar)
                                     {
                                         hadZombies = true;
                                         zumbi.Kill();
@@ -263,7 +263,7 @@ namespace ActualizadorGis
                                 catch (Exception ex)
                                 {
                                     logContentBuilder.AppendLine(String.Format("COMApp »» Name: {0}; Key: {1}; Error Msg: {2}", COMAppInfoLst[appid].Name, COMAppInfoLst[appid].Key, ex.Message));
-                                    retorno = TasqueResultEnum.TerminouComAvisos;
+                                    retorno = TasqueResultEnum.ConcluiuComErros;
                                 }
                             }
                         }
@@ -279,7 +279,7 @@ namespace ActualizadorGis
             catch (Exception ex)
             {
                 log = ex.ToString();
-                return TasqueResultEnum.TerminouComErro;
+                return TasqueResultEnum.Falhou;
             }
             finally
             {

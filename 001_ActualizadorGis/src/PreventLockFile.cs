@@ -60,9 +60,9 @@ namespace ActualizadorGis
                 if (_parent != null && !String.IsNullOrEmpty(_processHint) && _parent.CloserTask.ContainsProcess(_processHint))
                 {
                     log += Environment.NewLine + String.Format("O processo «{0}» foi encontrado com indicação para ser fechado, a assumir que se trata do processo a bloquear o ficheiro «{1}»", _processHint, _fileName);
-                    return TasqueResultEnum.TerminouSucesso;
+                    return TasqueResultEnum.Sucesso;
                 }
-                return TasqueResultEnum.TerminouComErro;
+                return TasqueResultEnum.Falhou;
             }
             finally
             {
@@ -73,7 +73,7 @@ namespace ActualizadorGis
                     fs.Close();
                 }
             }
-            return TasqueResultEnum.TerminouSucesso;
+            return TasqueResultEnum.Sucesso;
         }
     }
 }

@@ -22,7 +22,7 @@ namespace ActualizadorGis
 
         protected override TasqueResultEnum ExecutarTasque(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode, out string log)
         {
-            TasqueResultEnum result = TasqueResultEnum.Concluido;
+            TasqueResultEnum result = TasqueResultEnum.Sucesso;
             var strLog = new StringBuilder();
 
             try
@@ -44,7 +44,7 @@ namespace ActualizadorGis
                     }
                     else
                     {
-                        result = TasqueResultEnum.Erro;
+                        result = TasqueResultEnum.Falhou;
                     }
                 }
             }
@@ -53,7 +53,7 @@ namespace ActualizadorGis
                 // Any exception, such as one raised while querying processes, goes to the log and
                 // turns the result into Erro instead of propagating.
                 strLog.AppendLine(String.Format("Erro durante a execução: {0}", ex.Message));
-                result = TasqueResultEnum.Erro;
+                result = TasqueResultEnum.Falhou;
             }
 
             log = strLog.ToString();

@@ -27,15 +27,15 @@ namespace ActualizadorGis
 
         protected override TasqueResultEnum ExecutarTasque(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode, out string log) 
         {
-            TasqueResultEnum resultado = TasqueResultEnum.TerminouSucesso;
+            TasqueResultEnum resultado = TasqueResultEnum.Sucesso;
             var logStr = new StringBuilder();
 
             log = "";
             // Simulation mode never prompts or kills. An empty list also ends with Ignorado, not
             // success.
-            if( executionMode == TasqueExecutionModeEnum.Simulacao || _processNameListToClose == null || _processNameListToClose.Count == 0)
+            if( executionMode == TasqueExecutionModeEnum.Testar || _processNameListToClose == null || _processNameListToClose.Count == 0)
             {
-                return TasqueResultEnum.Ignorado;
+                return TasqueResultEnum.NaoExecutado;
             }
 
             try
@@ -63,7 +63,7 @@ namespace ActualizadorGis
 
                 if( processesToClose.Count == 0 )
                 {
-                    return TasqueResultEnum.Ignorado;
+                    return TasqueResultEnum.NaoExecutado;
                 }
 
                 buffProcessToKill.AppendLine().AppendLine().Append("Deseja fechar os processos?");
@@ -74,12 +74,12 @@ namespace ActualizadorGis
                 switch( answer )
                 {
                     case DialogResult.No:
-                        resultado = TasqueResultEnum.TerminouComErro;
+                        resultado = TasqueResultEnum.Falhou;
                         break;
 
                     case DialogResult.Cancel:
                         logStr.AppendLine("Execução abortada!");
-                        resultado = TasqueResultEnum.TerminouComErro;
+                        resultado = TasqueResultEnum.Falhou;
                         break;
 
                     case DialogResult.Yes:
@@ -132,7 +132,7 @@ namespace ActualizadorGis
                                     logStr.AppendLine(String.Format("Não foi possivel terminar o processo «{0}»: {1}", procInfoDescription, killExc.Message));
                                     // A failed kill only downgrades the result to a warning. Later
                                     // steps may then find the files still locked.
-                                    resultado = TasqueResultEnum.TerminouComAvisos;
+                                    resultado = TasqueResultEnum.ConcluiuComErros;
                                 }
                             }
                             else
@@ -146,7 +146,7 @@ namespace ActualizadorGis
             catch (Exception exc)
             {
                 logStr.AppendLine(String.Format("Erro durante a execução: {0}", exc.Message));
-                resultado = TasqueResultEnum.TerminouComErro;
+                resultado = TasqueResultEnum.Falhou;
             }
 
             log = logStr.ToString();

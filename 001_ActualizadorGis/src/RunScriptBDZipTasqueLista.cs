@@ -64,7 +64,7 @@ namespace ActualizadorGis
             // The children are rebuilt on every call, so calling again in another mode never
             // stacks tasks on top of earlier ones.
             this.Clear();
-            if (executionMode == TasqueExecutionModeEnum.Build)
+            if (executionMode == TasqueExecutionModeEnum.Testar)
             {
                 // Only when UpdateFE is set and this zip's name has not yet been marked as
                 // handled. The key is the zip name here but the .sql name in RunAndWait, so marks
@@ -73,23 +73,23 @@ namespace ActualizadorGis
                     ||
                     !BDFETratada[Path.GetFileName(_scriptBD.NomeDoFicheiro)])
                     &&
-                    ((bool)executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.UpdateFE))
+                    ((bool)executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEBDPodeCorrerTask))
                 )
                 {
-                    string userOSAutenticacao = executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEOSUtilizador).ToString();
-                    string passwordOSAutenticacao = executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEOSPassword).ToString();
+                    string userOSAutenticacao = executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEBDUser).ToString();
+                    string passwordOSAutenticacao = executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEBDUserPW).ToString();
                     // If either FE credential is empty, both are replaced by the database
                     // credentials, so the two never come from different sources.
                     if (String.IsNullOrEmpty(userOSAutenticacao) || String.IsNullOrEmpty(passwordOSAutenticacao))
                     {
-                        userOSAutenticacao = executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.BDOSUtilizador).ToString();
-                        passwordOSAutenticacao = executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.BDOSPassword).ToString();
+                        userOSAutenticacao = executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.UtilizadorBD).ToString();
+                        passwordOSAutenticacao = executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.PassUtilBD).ToString();
                     }
 
                     GWCommonNET.SqlConnInfo connInfo;
                     connInfo = new GWCommonNET.SqlConnInfo(
-                        executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEServidor).ToString(),
-                        executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEBaseDados).ToString(),
+                        executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEBDServer).ToString(),
+                        executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEBDName).ToString(),
                         userOSAutenticacao,
                         passwordOSAutenticacao
                     );
@@ -101,7 +101,7 @@ namespace ActualizadorGis
                     this.AddTasque(new ExecuteSQLQueryTasque("SELECT NULL", connInfo, String.Format("Testar FE «{0}»", _scriptBD.NomeDoFicheiro)), true);
                 }
             }
-            else if (executionMode == TasqueExecutionModeEnum.RunAndWait)
+            else if (executionMode == TasqueExecutionModeEnum.Executar)
             {
                 // Expects the zip to be already extracted to a folder in PastaTemp named after the
                 // zip without its extension, for example Temp\Upd_11 for Upd_11.zip.
@@ -121,20 +121,20 @@ namespace ActualizadorGis
                         if (!BDFETratada.ContainsKey(Path.GetFileName(scriptPath))
                             || !BDFETratada[Path.GetFileName(scriptPath)])
                         {
-                            if ((bool)executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.UpdateFE))
+                            if ((bool)executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEBDPodeCorrerTask))
                             {
-                                string userOSAutenticacao = executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEOSUtilizador).ToString();
-                                string passwordOSAutenticacao = executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEOSPassword).ToString();
+                                string userOSAutenticacao = executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEBDUser).ToString();
+                                string passwordOSAutenticacao = executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEBDUserPW).ToString();
                                 if (String.IsNullOrEmpty(userOSAutenticacao) || String.IsNullOrEmpty(passwordOSAutenticacao))
                                 {
-                                    userOSAutenticacao = executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.BDOSUtilizador).ToString();
-                                    passwordOSAutenticacao = executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.BDOSPassword).ToString();
+                                    userOSAutenticacao = executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.UtilizadorBD).ToString();
+                                    passwordOSAutenticacao = executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.PassUtilBD).ToString();
                                 }
 
                                 GWCommonNET.SqlConnInfo connInfo;
                                 connInfo = new GWCommonNET.SqlConnInfo(
-                                    executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEServidor).ToString(),
-                                    executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEBaseDados).ToString(),
+                                    executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEBDServer).ToString(),
+                                    executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.FEBDName).ToString(),
                                     userOSAutenticacao,
                                     passwordOSAutenticacao
                                 );
@@ -168,8 +168,8 @@ namespace ActualizadorGis
                             connInfo = new GWCommonNET.SqlConnInfo(
                                 _carteira["servidor_doc"].ToString(),
                                 _carteira["bd_doc"].ToString(),
-                                executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.BDOSUtilizador).ToString(),
-                                executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.BDOSPassword).ToString()
+                                executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.UtilizadorBD).ToString(),
+                                executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.PassUtilBD).ToString()
                             );
                             connInfo.Pooling = false;
                             candidate = new RunScriptBDTasque(bdfe, connInfo, false);
@@ -181,8 +181,8 @@ namespace ActualizadorGis
                         connInfo = new GWCommonNET.SqlConnInfo(
                             _carteira["servidor"].ToString(),
                             _carteira["bd"].ToString(),
-                            executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.BDOSUtilizador).ToString(),
-                            executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.BDOSPassword).ToString()
+                            executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.UtilizadorBD).ToString(),
+                            executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.PassUtilBD).ToString()
                         );
                         connInfo.Pooling = false;
                         candidate = new RunScriptBDTasque(bdfe, connInfo);

@@ -91,18 +91,18 @@ namespace ActualizadorGis
             log = "";
             switch (executionMode)
             {
-                case TasqueExecutionModeEnum.Build:
+                case TasqueExecutionModeEnum.Testar:
                     {
-                        return TasqueResultEnum.Skiped;
+                        return TasqueResultEnum.NaoExecutado;
                     }
-                case TasqueExecutionModeEnum.RunAndWait:
+                case TasqueExecutionModeEnum.Executar:
                     {
                         // Throws if the installer zip property is null.
-                        List<BATReplaceInfo> applyableTAGs = UpdateServerBATTask.GetApplyableTAGs(((ComponentesZip)executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.InstaladorComponentesZIP)).Versao);
+                        List<BATReplaceInfo> applyableTAGs = UpdateServerBATTask.GetApplyableTAGs(((ComponentesZip)executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.VersaoAInstalar)).Versao);
                         if (applyableTAGs.Count == 0)
                         {
                             log = "Nada aplicável ao BAT encontrado.";
-                            return TasqueResultEnum.Executed;
+                            return TasqueResultEnum.Sucesso;
                         }
 
                         string newFile = Path.Combine(Path.GetDirectoryName(_batchfile), string.Format("{0}.bak", Path.GetFileName(_batchfile)));
@@ -216,7 +216,7 @@ namespace ActualizadorGis
                     }
                     break;
             }
-            return TasqueResultEnum.Executed;
+            return TasqueResultEnum.Sucesso;
         }
 
 

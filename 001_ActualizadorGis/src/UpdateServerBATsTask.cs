@@ -52,10 +52,10 @@ namespace ActualizadorGis
             log = "";
             // In RunAndWait, finding no BAT files is reported as an error, and the message lists
             // the folders searched.
-            if (executionMode == TasqueExecutionModeEnum.RunAndWait && this.listaTasques.Count == 0)
+            if (executionMode == TasqueExecutionModeEnum.Executar && this.listaTasques.Count == 0)
             {
                 log = _logSemUpdates.ToString();
-                return TasqueResultEnum.Error;
+                return TasqueResultEnum.Falhou;
             }
             return base.ExecutarTasque(executionInfo, executionMode, out log);
         }

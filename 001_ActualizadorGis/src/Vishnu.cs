@@ -44,8 +44,8 @@ namespace ActualizadorGis
         protected override void DefinirParametrosAntesDeExecutar(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode)
         {
             this.Clear();
-            this._FEInstallPath = (string)executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.FEInstallPath);
-            string pasta = (string)executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.Pasta);
+            this._FEInstallPath = (string)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.FEPath);
+            string pasta = (string)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.CaminhoUpdateBIN);
             string fromPath;
             string toPath;
             foreach (KeyValuePair<string, object> pair in CopyFiles)
@@ -67,7 +67,7 @@ namespace ActualizadorGis
             // as success.
             if (this.Count == 0)
             {
-                ComponentesZip componente = (ComponentesZip)executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.ComponenteFrontEnd);
+                ComponentesZip componente = (ComponentesZip)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.VersaoAInstalar);
                 log = string.Format("Não precisa de ser executado nesta versão{0}.", componente == null ? "" : string.Format(" {0}", componente.Versao.ToString()));
                 return TasqueResultEnum.Sucesso;
             }
@@ -75,7 +75,7 @@ namespace ActualizadorGis
             if (string.IsNullOrEmpty(this._FEInstallPath))
             {
                 log = "Não foi possivel encontrar a localização de instalação do Front-End.";
-                return TasqueResultEnum.Aviso;
+                return TasqueResultEnum.ConcluiuComErros;
             }
 
             try
@@ -86,7 +86,7 @@ namespace ActualizadorGis
                 if (processos != null && processos.Length > 0)
                 {
                     log = "Front-End foi encontrado em execução, não é possível copiar os novos DLLs.";
-                    return TasqueResultEnum.Aviso;
+                    return TasqueResultEnum.ConcluiuComErros;
                 }
             }
             catch (Exception)
@@ -109,11 +109,11 @@ namespace ActualizadorGis
             this.Clear();
 
             //Versões das bd(s)
-            VersaoGIS versao = executionInfo.GetPropertyValue<VersaoGIS>((int)TasqueExecutionPropertiesEnum.Versao);
+            VersaoGIS versao = executionInfo.GetPropertyValue<VersaoGIS>((int)ExecucaoInfoPropertyEnum.VersaoAInstalarEmVersaoGIS);
             //Condição de selecção da bd
-            List<ScriptBD> listaScripts = executionInfo.GetPropertyValue<List<ScriptBD>>((int)TasqueExecutionPropertiesEnum.ListaScripts);
+            List<ScriptBD> listaScripts = executionInfo.GetPropertyValue<List<ScriptBD>>((int)ExecucaoInfoPropertyEnum.ListaScriptsBD);
 
-            DataTable table = (DataTable)executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.ListaCarteiras);
+            DataTable table = (DataTable)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.Carteiras);
             foreach (DataRow r in table.Rows)
             {
                 this.AddTasque(new ValidarDBSizeSQLExpressTask(r));
@@ -147,8 +147,8 @@ namespace ActualizadorGis
         {
             this.ConnInfo = new SqlConnInfo(this._carteira["servidor"].ToString(),
                                             this._carteira["bd"].ToString(),
-                                            executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBUserName).ToString(),
-                                            executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBPassword).ToString());
+                                            executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UtilizadorBD).ToString(),
+                                            executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.PassUtilBD).ToString());
             this.ConnInfo.Pooling = false;
         }
 
@@ -179,14 +179,14 @@ namespace ActualizadorGis
                     // edition, the result stays Sucesso and only server info messages are logged.
                     if (currentDBSize >= SQLExpressMaxDBSizeWarning && currentDBSize < SQLExpressMaxDBSizeWarning2)
                     {
-                        result = TasqueResultEnum.Aviso;
+                        result = TasqueResultEnum.ConcluiuComErros;
                         // Bytes are shown as GB to three decimals: 9,000,000,000 / 1024^3 gives
                         // 8.382.
                         sqlMessages.AppendFormat("BD \"{0}\" com {1} GB de {2} GB maximo para um SQL Express!", this._carteira["bd"].ToString(), Math.Round((decimal)currentDBSize / 1024 / 1024 / 1024, 3), Math.Round((decimal)SQLExpressMaxDBSize / 1024 / 1024 / 1024, 3));
                     }
                     else if (currentDBSize >= SQLExpressMaxDBSizeWarning2)
                     {
-                        result = TasqueResultEnum.Aviso;
+                        result = TasqueResultEnum.ConcluiuComErros;
                         // The [ACTGISAVISO_INI]/[ACTGISAVISO_FIM] markers wrap the message so it
                         // can be told apart from the lower warning level. Both levels return
                         // Aviso, so the markers are the only difference.
@@ -218,14 +218,14 @@ namespace ActualizadorGis
         {
             this.Clear();
             //Versões das bd(s)
-            VersaoGIS versao = (VersaoGIS)executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.Versao);
+            VersaoGIS versao = (VersaoGIS)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.VersaoAInstalarEmVersaoGIS);
             //Condição de selecção da bd
-            List<ScriptBD> listaScripts = executionInfo.GetPropertyValue<List<ScriptBD>>((int)TasqueExecutionPropertiesEnum.ListaScripts);
+            List<ScriptBD> listaScripts = executionInfo.GetPropertyValue<List<ScriptBD>>((int)ExecucaoInfoPropertyEnum.ListaScriptsBD);
 
             bool fazBackupBD_GDOC = false;
             // In Assistente mode the zip files are not scanned, so fazBackupBD_GDOC stays false
             // there.
-            if (executionMode != TasqueExecutionModeEnum.Assistente)//Assistente vai falhar se tentar!
+            if (executionMode != TasqueExecutionModeEnum.Testar)//Assistente vai falhar se tentar!
             {
                 foreach (ScriptBD script in listaScripts)
                 {
@@ -241,16 +241,16 @@ namespace ActualizadorGis
                 }
             }
 
-            bool fazBackupBD = (bool)executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.FazBackup);
+            bool fazBackupBD = (bool)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.FazBackup);
             // The FE database backup runs when backups are on and the FE database is in use, or
             // when a script package holds an _FE.sql file. The second case applies even if the
             // backup option is off.
-            if ((fazBackupBD && (bool)executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBFeUsed)) || fazBackupBD_GDOC)
+            if ((fazBackupBD && (bool)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.FEBDPodeCorrerTask)) || fazBackupBD_GDOC)
             {
                 this.AddTasque(new BackupBDFETasque());
             }
 
-            DataTable table = (DataTable)executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.ListaCarteiras);
+            DataTable table = (DataTable)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.Carteiras);
             foreach (DataRow r in table.Rows)
             {
                 // A database is backed up only when it is allowed (carteira_pode) and its recorded
@@ -294,8 +294,8 @@ namespace ActualizadorGis
             this.Texto = string.Format("BACKUP DATABASE [{0}] TO DISK = '{1}'", this._carteira["bd"].ToString().Replace("]", "]]"), this.ficheiro.Replace("'", "''"));
             this.ConnInfo = new SqlConnInfo(this._carteira["servidor"].ToString(),
                                             this._carteira["bd"].ToString(),
-                                            executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBUserName).ToString(),
-                                            executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBPassword).ToString());
+                                            executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UtilizadorBD).ToString(),
+                                            executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.PassUtilBD).ToString());
             this.ConnInfo.Pooling = false;
         }
 
@@ -320,21 +320,21 @@ namespace ActualizadorGis
 
         protected override void DefinirParametrosAntesDeExecutar(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode)
         {
-            string databasename = executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBFeName).ToString();
+            string databasename = executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.FEBDName).ToString();
             this.ficheiro = string.Format("UPG_{0}_{1}.BAK", databasename, DateTime.Now.ToString("yyyyMMddHHmmss"));
             this.Texto = string.Format("BACKUP DATABASE [{0}] TO DISK = '{1}'", databasename.Replace("]", "]]"), this.ficheiro.Replace("'", "''"));
 
-            string username = executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBFeUserName).ToString();
-            string password = executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBFePassword).ToString();
+            string username = executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.FEBDUser).ToString();
+            string password = executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.FEBDUserPW).ToString();
 
             // If either the FE user name or the FE password is empty, both are replaced by the
             // general database credentials.
             if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password))
             {
-                username = executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBUserName).ToString();
-                password = executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBPassword).ToString();
+                username = executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UtilizadorBD).ToString();
+                password = executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.PassUtilBD).ToString();
             }
-            this.ConnInfo = new SqlConnInfo(executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.ServerFeName).ToString(),
+            this.ConnInfo = new SqlConnInfo(executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.FEBDServer).ToString(),
                                             databasename,
                                             username,
                                             password);
@@ -368,8 +368,8 @@ namespace ActualizadorGis
             this.Texto = string.Format("BACKUP DATABASE [{0}] TO DISK = '{1}'", this._carteira["bd_doc"].ToString().Replace("]", "]]"), this.ficheiro.Replace("'", "''"));
             this.ConnInfo = new SqlConnInfo(this._carteira["servidor_doc"].ToString(),
                                             this._carteira["bd_doc"].ToString(),
-                                            executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBUserName).ToString(),
-                                            executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBPassword).ToString());
+                                            executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UtilizadorBD).ToString(),
+                                            executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.PassUtilBD).ToString());
             this.ConnInfo.Pooling = false;
         }
 
@@ -381,7 +381,7 @@ namespace ActualizadorGis
                 string.IsNullOrEmpty(Convert.ToString(this._carteira["bd_doc"])))
             {
                 log = "Nada a executar GDOC não encontrada/descontinuada.";
-                return TasqueResultEnum.NotSet;
+                return TasqueResultEnum.NaoExecutado;
             }
             return base.ExecutarTasque(executionInfo, executionMode, out log);
         }
@@ -421,12 +421,12 @@ namespace ActualizadorGis
             {
                 try
                 {
-                    string connNSP = executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.ConnectionNSP).ToString();
+                    string connNSP = executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.ConnectionNSP).ToString();
                     string provider = this._carteira["provider"].ToString();
                     string servidor = this._carteira["servidor"].ToString();
                     string bd = this._carteira["bd"].ToString();
-                    string username = executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBUserName).ToString();
-                    string password = executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBPassword).ToString();
+                    string username = executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UtilizadorBD).ToString();
+                    string password = executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.PassUtilBD).ToString();
                     string connExtraParams= this._carteira["connExtraParams"].ToString();
 
                     if (this._turnOff)
@@ -441,7 +441,7 @@ namespace ActualizadorGis
                 catch (Exception ex)
                 {
                     log = ex.Message;
-                    result = TasqueResultEnum.Erro;
+                    result = TasqueResultEnum.Falhou;
                 }
             }
 
@@ -464,25 +464,25 @@ namespace ActualizadorGis
         protected override TasqueResultEnum ExecutarTasque(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode, out string log)
         {
             log = "";
-            TasqueResultEnum result = TasqueResultEnum.Erro;
+            TasqueResultEnum result = TasqueResultEnum.Falhou;
             // Assistente mode returns NotSet without sending. The result starts as Erro, so every
             // other path must set it explicitly.
-            if (executionMode == TasqueExecutionModeEnum.Assistente)
+            if (executionMode == TasqueExecutionModeEnum.Testar)
             {
-                result = TasqueResultEnum.NotSet;
+                result = TasqueResultEnum.NaoExecutado;
             }
             else
             {
                 try
                 {
-                    string connNSP = executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.ConnectionNSP).ToString();
-                    string carteiraCode = executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.Codigo).ToString();
-                    string carteiraPass = executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.Password).ToString();
+                    string connNSP = executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.ConnectionNSP).ToString();
+                    string carteiraCode = executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.Codigo).ToString();
+                    string carteiraPass = executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.Password).ToString();
 
                     string filepath = GISPCHelper.GetDBLitePath(HardCodedInfo.CS, connNSP);
                     if (!File.Exists(filepath))
                     {
-                        result = TasqueResultEnum.Erro;
+                        result = TasqueResultEnum.Falhou;
                         log = "Ficheiro DAT em falta!!";
                     }
                     else
@@ -490,7 +490,7 @@ namespace ActualizadorGis
                         // A failed upload is only a warning, while a missing DAT file is an error.
                         if (!MIROVANWebService.SavePCFile(filepath, carteiraCode, carteiraPass))
                         {
-                            result = TasqueResultEnum.Aviso;
+                            result = TasqueResultEnum.ConcluiuComErros;
                             log = "Não foi possivel enviar o ficheiro DAT";
                         }
                         else
@@ -502,7 +502,7 @@ namespace ActualizadorGis
                 catch (Exception ex)
                 {
                     log = ex.Message;
-                    result = TasqueResultEnum.Erro;
+                    result = TasqueResultEnum.Falhou;
                 }
             }
 
@@ -523,13 +523,13 @@ namespace ActualizadorGis
             this.Clear();
 
             //Versões das bd(s)
-            VersaoGIS versao = (VersaoGIS)executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.Versao);
+            VersaoGIS versao = (VersaoGIS)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.VersaoAInstalarEmVersaoGIS);
 
             //WARNING: Deprecated Feature: sp_dbcmptlevel for the compatibility level of SQL Server 2012 (11.x) -> ALTER DATABASE [database_name] SET COMPATIBILITY_LEVEL= 110
             string queryAlter = "EXEC dbo.sp_dbcmptlevel @dbname=N'{0}', @new_cmptlevel={1} ";
             string queryRight = "ALTER DATABASE [{0}] SET COMPATIBILITY_LEVEL = {1}";
 
-            DataTable table = (DataTable)executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.ListaCarteiras);
+            DataTable table = (DataTable)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.Carteiras);
             foreach (DataRow r in table.Rows)
             {
                 string servidor = r["servidor"].ToString();
@@ -568,14 +568,14 @@ namespace ActualizadorGis
 
                         if (!string.IsNullOrEmpty(query))
                         {
-                            SqlConnInfo connInfo = new SqlConnInfo(servidor, bd, executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBUserName).ToString(), executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBPassword).ToString());
+                            SqlConnInfo connInfo = new SqlConnInfo(servidor, bd, executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UtilizadorBD).ToString(), executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.PassUtilBD).ToString());
                             connInfo.Pooling = false;
                             this.AddTasque(new ExecuteSQLQueryTasque(query, connInfo, string.Format("A alterar o modo de compatibilidade da bd {0} para {1}", bd, minCompatLevel)));
                         }
                     }
                     else
                     {
-                        SqlConnInfo aux = new SqlConnInfo(servidor, bd, executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBUserName).ToString(), executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBPassword).ToString());
+                        SqlConnInfo aux = new SqlConnInfo(servidor, bd, executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UtilizadorBD).ToString(), executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.PassUtilBD).ToString());
                         aux.Pooling = false;
                         // When no change is needed, or the database is skipped, a harmless version
                         // query is queued anyway. This gives the row an entry carrying the
@@ -585,7 +585,7 @@ namespace ActualizadorGis
                 }
                 else
                 {
-                    SqlConnInfo aux = new SqlConnInfo(servidor, bd, executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBUserName).ToString(), executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBPassword).ToString());
+                    SqlConnInfo aux = new SqlConnInfo(servidor, bd, executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UtilizadorBD).ToString(), executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.PassUtilBD).ToString());
                     aux.Pooling = false;
                     this.AddTasque(new ExecuteSQLQueryTasque("SELECT (@@MICROSOFTVERSION / 0x01000000)", aux, string.Format("Bd {0} ignorada.", bd)));
                 }
@@ -609,9 +609,9 @@ namespace ActualizadorGis
             RunScriptBDZipTasqueLista.ResetBDFETratada();
 
             //Versões das bd(s)
-            VersaoGIS versao = (VersaoGIS)executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.Versao);
+            VersaoGIS versao = (VersaoGIS)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.VersaoAInstalarEmVersaoGIS);
             
-            DataTable table = (DataTable)executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.ListaCarteiras);
+            DataTable table = (DataTable)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.Carteiras);
             foreach (DataRow r in table.Rows)
             {
                 if (Convert.ToBoolean(r["carteira_pode"]) && versao.CompareTo(new VersaoGIS(Convert.ToString(r["versao_bd"]))) > 0)
@@ -653,13 +653,13 @@ namespace ActualizadorGis
             //Info da ligação
             SqlConnInfo connInfo = new SqlConnInfo(this._carteira["servidor"].ToString(),
                                                    this._carteira["bd"].ToString(),
-                                                   executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBUserName).ToString(),
-                                                   executionInfo.GetPropertyValue((int)TasqueExecutionPropertiesEnum.DBPassword).ToString());
+                                                   executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UtilizadorBD).ToString(),
+                                                   executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.PassUtilBD).ToString());
             connInfo.Pooling = false;
             //Versões das bd(s)
             VersaoGIS versao = new VersaoGIS(Convert.ToString(this._carteira["versao_bd"]));
             //Condição de selecção da bd
-            List<ScriptBD> listaScripts = executionInfo.GetPropertyValue<List<ScriptBD>>((int)TasqueExecutionPropertiesEnum.ListaScripts);
+            List<ScriptBD> listaScripts = executionInfo.GetPropertyValue<List<ScriptBD>>((int)ExecucaoInfoPropertyEnum.ListaScriptsBD);
 
             // Scripts are keyed by destination version, so two scripts with the same VersaoDestino
             // make Add throw. Values come out in ascending version order.
@@ -731,12 +731,12 @@ namespace ActualizadorGis
         {
             log = "";
 
-            if (executionMode == TasqueExecutionModeEnum.Preparar)
+            if (executionMode == TasqueExecutionModeEnum.Testar)
             {
                 //Testar se script válido para esta execução!
-                if (base.ExecutarTasque(executionInfo, executionMode, out log) == TasqueResultEnum.Erro)
+                if (base.ExecutarTasque(executionInfo, executionMode, out log) == TasqueResultEnum.Falhou)
                 {
-                    return TasqueResultEnum.Erro;
+                    return TasqueResultEnum.Falhou;
                 }
 
                 if (this._testaVersaoFim)
@@ -750,16 +750,16 @@ namespace ActualizadorGis
                         if (this._script.VersaoOrigem.CompareTo(lVersaoAtual) < 0)
                         {
                             log += "Script inválido para esta BD.";
-                            return TasqueResultEnum.Erro;
+                            return TasqueResultEnum.Falhou;
                         }
                     }
                 }
             }
             else
             {
-                if (base.ExecutarTasque(executionInfo, executionMode, out log) == TasqueResultEnum.Erro)
+                if (base.ExecutarTasque(executionInfo, executionMode, out log) == TasqueResultEnum.Falhou)
                 {
-                    return TasqueResultEnum.Erro;
+                    return TasqueResultEnum.Falhou;
                 }
 
                 if (this._testaVersaoFim)
@@ -773,7 +773,7 @@ namespace ActualizadorGis
                         if (this._script.VersaoDestino.CompareTo(lVersaoAtualBD) != 0)
                         {
                             log += "O script não foi executado com sucesso.";
-                            return TasqueResultEnum.Erro;
+                            return TasqueResultEnum.Falhou;
                         }
                     }
                 }

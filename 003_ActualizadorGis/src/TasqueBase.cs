@@ -145,7 +145,7 @@ namespace ActualizadorGis
 		{
 			HReportElement tabela = new HReportElement(HReportBlockTypes.Table);
 			HReportElement linha = tabela.AddRow(HReportTableRowVAlign.top, this.Nivel % 2 == 0 ? HReportStyles.row1 : HReportStyles.row2);
-			linha.AddCell(new string(' ', this.Nivel * 4) + this.Descricao, HReportTableCellTypes.th, HReportStyles.cell_label);
+			linha.AddCell(this.Descricao, HReportTableCellTypes.th, HReportStyles.cell_label);
 
 			HReportStyles estiloResultado = HReportStyles.cell_nowrap;
 			if (_executionResultInfo.Result == TasqueResultEnum.Falhou)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
 using System.Text;
 
 namespace GWCommonNET
@@ -89,13 +88,13 @@ namespace GWCommonNET
 			StringBuilder sb = new StringBuilder();
 			sb.AppendLine("<!DOCTYPE html>");
 			sb.AppendLine("<html><head><meta charset=\"utf-8\" />");
-			sb.AppendFormat("<title>{0}</title>{1}", WebUtility.HtmlEncode(titulo), Environment.NewLine);
+			sb.AppendFormat("<title>{0}</title>{1}", Codificar(titulo), Environment.NewLine);
 			sb.AppendLine("<style>");
 			sb.AppendLine("body{font-family:Segoe UI,Arial,sans-serif;font-size:10pt} table{border-collapse:collapse;width:100%} th,td{border:1px solid #ccc;padding:2px 4px;text-align:left}");
 			sb.AppendLine(".text_b{font-weight:bold} .text_i{font-style:italic} .text_highlight{color:#a60} .text_error{color:#c00} .text_small{font-size:90%} .text_smaller{font-size:80%} .text_large{font-size:120%} .text_larger{font-size:140%}");
 			sb.AppendLine(".block_highlight{background:#ffd} .cell_right{text-align:right} .cell_center{text-align:center} .cell_nowrap{white-space:nowrap} .cell_money{text-align:right} .row1{background:#fff} .row2{background:#f4f4f4} .rowz{background:#eef} .cell_label{font-weight:normal} .cell_multi_value ul{margin:0;padding-left:1em} .taskblock{margin-left:1.5em}");
 			sb.AppendLine("</style></head><body>");
-			sb.AppendFormat("<h1>{0}</h1>{1}", WebUtility.HtmlEncode(titulo), Environment.NewLine);
+			sb.AppendFormat("<h1>{0}</h1>{1}", Codificar(titulo), Environment.NewLine);
 			this.EscreverHtml(sb);
 			sb.AppendLine("</body></html>");
 			return sb.ToString();
@@ -142,7 +141,7 @@ namespace GWCommonNET
 					sb.AppendFormat("</{0}>", _tipoCelula);
 					break;
 				case HReportBlockTypes.Text:
-					string texto = _tipoTexto == HReportTextTypes.raw ? _texto : WebUtility.HtmlEncode(_texto).Replace("\n", "<br />");
+					string texto = _tipoTexto == HReportTextTypes.raw ? _texto : Codificar(_texto).Replace("\n", "<br />");
 					if (_tipoTexto == HReportTextTypes.span || _tipoTexto == HReportTextTypes.li)
 					{
 						sb.AppendFormat("<{0}{1}>{2}</{0}>", _tipoTexto, classe, texto);
@@ -161,6 +160,14 @@ namespace GWCommonNET
 			{
 				filho.EscreverHtml(sb);
 			}
+		}
+
+		/// <summary>
+		/// Escapa só os caracteres especiais do HTML; o resto vai tal qual (o documento é UTF-8).
+		/// </summary>
+		private static string Codificar(string texto)
+		{
+			return texto.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
 		}
 
 		private static string ClasseCss(HReportStyles estilo)

@@ -21,7 +21,7 @@ namespace ActualizadorGis
         /// </summary>
         internal static readonly Regex rgPermVersionExtractor =
             new Regex(
-                @"[\\](?<versao>PERMISSOES.+?)[\\](?:(?:ActualizaPermissoes\.txt)|(?:CarregaNovasPermissoes\.txt))$",
+                @"[\\/](?<versao>PERMISSOES.+?)[\\/](?:(?:ActualizaPermissoes\.txt)|(?:CarregaNovasPermissoes\.txt))$",
                 RegexOptions.Compiled
                 | RegexOptions.Singleline
                 | RegexOptions.IgnoreCase

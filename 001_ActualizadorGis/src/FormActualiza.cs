@@ -172,10 +172,9 @@ namespace ActualizadorGis
         /// </summary>
         private void refrescaTarefas()
         {
-            CurrencyManager cm = this.dgvTarefas.BindingContext[this.gestor.ListaTarefas] as CurrencyManager;
-            if ( cm != null )
+            if ( this.gestor.ListaTarefas != null )
             {
-                cm.Refresh();
+                ( (CurrencyManager)this.dgvTarefas.BindingContext[this.gestor.ListaTarefas] ).Refresh();
             }
             this.dgvTarefas.Invalidate();
             this.mostraLogTarefaSeleccionada();

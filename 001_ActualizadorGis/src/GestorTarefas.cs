@@ -444,6 +444,7 @@ namespace ActualizadorGis {
             listaTarefas.AddTasque(new CopiaFicheirosParaPastaUpdateBinERptsTasque());
             listaTarefas.AddTasque(new CopiarComponentesParaProgramFilesTasqueList());
             listaTarefas.AddTasque(new InstalarComponentesTasqueList());
+            listaTarefas.AddTasque(new UpdateServerBATsTask(), true);
             // Actualizações de Permissões de Utilizadores
             if (execInfo.ListaZipsPermissoes.Count > 0) listaTarefas.AddTasque(new AtualizarPermissoesUtilPerfGISTaskList());            
             //Copiar DLLs FE (Fecho EXTE)

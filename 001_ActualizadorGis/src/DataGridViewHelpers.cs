@@ -20,8 +20,13 @@ namespace ActualizadorGis
             // A hidden grid is skipped, so calling again once it is shown is what sizes it.
             if (!dgv.Visible) return;
             var width = 0;
-            // Index of the last visible column
-            var lastColumn = dgv.Columns.GetLastColumn(DataGridViewElementStates.Visible, DataGridViewElementStates.None).Index;
+            // Index of the last visible column, by display order. Columns.GetLastColumn would do
+            // this, but Mono's returns null.
+            var lastColumn = -1;
+            foreach (DataGridViewColumn col in dgv.Columns)
+            {
+                if (col.Visible && (lastColumn < 0 || col.DisplayIndex > dgv.Columns[lastColumn].DisplayIndex)) lastColumn = col.Index;
+            }
             // Walk through all columns
             foreach (DataGridViewColumn col in dgv.Columns)
             {

@@ -2,6 +2,7 @@
 // Linha de comandos, pasta de dados (uma base = um ficheiro SQLite) e propriedades do servidor.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -67,8 +68,7 @@ namespace SubstitutoSqlServer
 
     internal sealed class Servidor
     {
-        public readonly string Pasta;
-        public readonly string Edicao;
+        public readonly string Pasta, Edicao;
         public readonly Version Versao;
         private int sessoes = 50;
 
@@ -84,34 +84,19 @@ namespace SubstitutoSqlServer
             }
         }
 
-        public string PastaBackup
-        {
-            get { return Path.Combine(this.Pasta, "Backup"); }
-        }
+        public string PastaBackup => Path.Combine(this.Pasta, "Backup");
 
-        public int NivelPorOmissao
-        {
-            get { return this.Versao.Major * 10; }
-        }
+        public int NivelPorOmissao => this.Versao.Major * 10;
 
-        public long MicrosoftVersion
-        {
-            get { return ((long)this.Versao.Major << 24) | ((long)this.Versao.Minor << 16) | (long)Math.Max(0, this.Versao.Build); }
-        }
+        public long MicrosoftVersion => ((long)this.Versao.Major << 24) | ((long)this.Versao.Minor << 16) | (long)Math.Max(0, this.Versao.Build);
 
-        public int NovaSessao()
-        {
-            return Interlocked.Increment(ref this.sessoes);
-        }
+        public int NovaSessao() => Interlocked.Increment(ref this.sessoes);
 
         public string TextoVersao
         {
             get
             {
-                int[] majores = { 9, 10, 11, 12, 13, 14, 15, 16, 17 };
-                string[] anos = { "2005", "2008", "2012", "2014", "2016", "2017", "2019", "2022", "2025" };
-                int k = Array.IndexOf(majores, this.Versao.Major);
-                string ano = k < 0 ? "" : anos[k];
+                string ano = new[] { "2005", "2008", "2012", "2014", "2016", "2017", "2019", "2022", "2025" }.ElementAtOrDefault(this.Versao.Major - 9) ?? "";
                 return "Microsoft SQL Server " + ano + " (RTM) - " + this.Versao + " (X64) \n\tCopyright (C) " + ano
                     + " Microsoft Corporation\n\t" + this.Edicao + " on " + Environment.OSVersion.Platform + " (substituto do ActualizadorGis)\n";
             }
@@ -120,42 +105,26 @@ namespace SubstitutoSqlServer
         /// SERVERPROPERTY(nome); null para propriedades desconhecidas, como o SQL Server.
         public object Propriedade(string nome)
         {
-            switch ((nome ?? "").ToUpperInvariant())
+            string e = this.Edicao.ToUpperInvariant();
+            var valores = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
             {
-                case "EDITION": return this.Edicao;
-                case "PRODUCTVERSION": return this.Versao.ToString();
-                case "PRODUCTMAJORVERSION": return this.Versao.Major.ToString();
-                case "PRODUCTMINORVERSION": return this.Versao.Minor.ToString();
-                case "PRODUCTBUILD": return this.Versao.Build.ToString();
-                case "PRODUCTLEVEL": return "RTM";
-                case "ENGINEEDITION":
-                    string e = this.Edicao.ToUpperInvariant();
-                    return e.Contains("EXPRESS") ? 4L : e.Contains("ENTERPRISE") || e.Contains("DEVELOPER") || e.Contains("EVALUATION") ? 3L : 2L;
-                case "SERVERNAME":
-                case "MACHINENAME": return Environment.MachineName;
-                case "COLLATION": return "SQL_Latin1_General_CP1_CI_AS";
-                case "ISINTEGRATEDSECURITYONLY":
-                case "ISCLUSTERED": return 0L;
-                default: return null;
-            }
+                { "Edition", this.Edicao }, { "ProductVersion", this.Versao.ToString() }, { "ProductMajorVersion", this.Versao.Major.ToString() },
+                { "ProductMinorVersion", this.Versao.Minor.ToString() }, { "ProductBuild", this.Versao.Build.ToString() }, { "ProductLevel", "RTM" },
+                { "EngineEdition", e.Contains("EXPRESS") ? 4L : e.Contains("ENTERPRISE") || e.Contains("DEVELOPER") || e.Contains("EVALUATION") ? 3L : 2L },
+                { "ServerName", Environment.MachineName }, { "MachineName", Environment.MachineName }, { "Collation", "SQL_Latin1_General_CP1_CI_AS" },
+                { "IsIntegratedSecurityOnly", 0L }, { "IsClustered", 0L }
+            };
+            return nome != null && valores.TryGetValue(nome, out object v) ? v : null;
         }
 
-        public string Ficheiro(string nome)
-        {
-            return Path.Combine(this.Pasta, nome + ".sqlite");
-        }
+        public string Ficheiro(string nome) => Path.Combine(this.Pasta, nome + ".sqlite");
 
         /// Nome da base tal como está na pasta (sem distinguir maiúsculas), ou null se não existir.
-        public string NomeReal(string nome)
-        {
-            return this.Bases().FirstOrDefault(b => string.Equals(b, nome, StringComparison.OrdinalIgnoreCase));
-        }
+        public string NomeReal(string nome) => this.Bases().FirstOrDefault(b => string.Equals(b, nome, StringComparison.OrdinalIgnoreCase));
 
-        public List<string> Bases()
-        {
-            return Directory.GetFiles(this.Pasta, "*.sqlite").Select(f => Path.GetFileNameWithoutExtension(f))
-                .OrderBy(b => b.Equals("master", StringComparison.OrdinalIgnoreCase) ? "" : b, StringComparer.OrdinalIgnoreCase).ToList();
-        }
+        /// As bases da pasta de dados, master primeiro.
+        public List<string> Bases() => Directory.GetFiles(this.Pasta, "*.sqlite").Select(f => Path.GetFileNameWithoutExtension(f))
+            .OrderBy(b => b.Equals("master", StringComparison.OrdinalIgnoreCase) ? "" : b, StringComparer.OrdinalIgnoreCase).ToList();
 
         public void CriarBase(string nome)
         {
@@ -221,29 +190,17 @@ namespace SubstitutoSqlServer
     /// Saída do modo --run: mensagens e linhas na consola.
     internal sealed class SaidaConsola : Saida
     {
-        public override void Colunas(Coluna[] colunas)
-        {
-            Console.WriteLine(string.Join("\t", colunas.Select(c => c.Nome)));
-        }
+        public override void Colunas(Coluna[] colunas) => Console.WriteLine(string.Join("\t", colunas.Select(c => c.Nome)));
 
-        public override void Linha(Coluna[] colunas, object[] valores)
-        {
-            Console.WriteLine(string.Join("\t", valores.Select(v => v == null ? "NULL" : Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture))));
-        }
+        public override void Linha(Coluna[] colunas, object[] valores) => Console.WriteLine(string.Join("\t", valores.Select(v => v == null ? "NULL" : Convert.ToString(v, CultureInfo.InvariantCulture))));
 
         public override void Feito(long? linhas, bool consulta, bool erro)
         {
         }
 
-        public override void Erro(int numero, int classe, string mensagem)
-        {
-            Console.Error.WriteLine("Msg " + numero + ", Level " + classe + ": " + mensagem);
-        }
+        public override void Erro(int numero, int classe, string mensagem) => Console.Error.WriteLine("Msg " + numero + ", Level " + classe + ": " + mensagem);
 
-        public override void Info(int numero, string mensagem)
-        {
-            Console.WriteLine(mensagem);
-        }
+        public override void Info(int numero, string mensagem) => Console.WriteLine(mensagem);
 
         public override void MudouBase(string antiga, string nova)
         {

@@ -32,22 +32,13 @@ namespace SubstitutoSqlServer
     {
         public string Nome;
         public TipoColuna Tipo;
-        public byte Precisao = 38;
-        public byte Escala;
-    }
-
-    internal sealed class Resultado
-    {
-        public string[] Nomes;
-        public string[] Declarados;
-        public List<object[]> Linhas;
-        public long? Afectadas;
+        public byte Precisao = 38, Escala;
     }
 
     internal sealed class Sessao : IDisposable
     {
-        private const string Catalogo =
-            "CREATE TABLE sys.databases(name NVARCHAR(128) COLLATE NOCASE, database_id INT, create_date DATETIME, compatibility_level TINYINT, "
+        private const string Catalogo = "ATTACH ':memory:' AS sys; ATTACH ':memory:' AS INFORMATION_SCHEMA;"
+            + "CREATE TABLE sys.databases(name NVARCHAR(128) COLLATE NOCASE, database_id INT, create_date DATETIME, compatibility_level TINYINT, "
             + "collation_name NVARCHAR(128), state TINYINT, state_desc NVARCHAR(60), recovery_model_desc NVARCHAR(60), is_read_only BIT);"
             + "CREATE TABLE sys.database_files(file_id INT, type TINYINT, type_desc NVARCHAR(60), name NVARCHAR(128) COLLATE NOCASE, "
             + "physical_name NVARCHAR(260), state TINYINT, state_desc NVARCHAR(60), size INT, max_size INT);"
@@ -60,8 +51,10 @@ namespace SubstitutoSqlServer
             + "TABLE_NAME NVARCHAR(128) COLLATE NOCASE, COLUMN_NAME NVARCHAR(128) COLLATE NOCASE, ORDINAL_POSITION INT, COLUMN_DEFAULT NVARCHAR(4000), "
             + "IS_NULLABLE VARCHAR(3), DATA_TYPE NVARCHAR(128));";
 
-        private const string Preencher =
-            "INSERT INTO sys.objects SELECT name, rowid, 1, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'TR' END, "
+        private const string Preencher = "DELETE FROM sys.databases; DELETE FROM sys.database_files; DELETE FROM sys.objects; DELETE FROM INFORMATION_SCHEMA.TABLES;"
+            + "DELETE FROM INFORMATION_SCHEMA.VIEWS; DELETE FROM INFORMATION_SCHEMA.COLUMNS;"
+            + "INSERT INTO sys.database_files VALUES (1, 0, 'ROWS', $base, $ficheiro, 0, 'ONLINE', $paginas, -1);"
+            + "INSERT INTO sys.objects SELECT name, rowid, 1, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'TR' END, "
             + "CASE type WHEN 'table' THEN 'USER_TABLE' WHEN 'view' THEN 'VIEW' ELSE 'SQL_TRIGGER' END FROM main.sqlite_master "
             + "WHERE type IN ('table', 'view', 'trigger') AND name NOT LIKE 'sqlite!_%' ESCAPE '!';"
             + "INSERT INTO INFORMATION_SCHEMA.TABLES SELECT $base, 'dbo', name, CASE type WHEN 'view' THEN 'VIEW' ELSE 'BASE TABLE' END "
@@ -70,6 +63,20 @@ namespace SubstitutoSqlServer
             + "INSERT INTO INFORMATION_SCHEMA.COLUMNS SELECT $base, 'dbo', m.name, p.name, p.cid + 1, p.dflt_value, CASE p.\"notnull\" WHEN 0 THEN 'YES' ELSE 'NO' END, "
             + "lower(CASE WHEN instr(p.type, '(') > 0 THEN substr(p.type, 1, instr(p.type, '(') - 1) ELSE p.type END) "
             + "FROM main.sqlite_master m, pragma_table_info(m.name) p WHERE m.type = 'table' AND m.name NOT LIKE 'sqlite!_%' ESCAPE '!';";
+
+        private static readonly Dictionary<string, TipoColuna> Tipos = new Dictionary<string, TipoColuna>
+        {
+            { "BIT", TipoColuna.Bit }, { "TINYINT", TipoColuna.Int }, { "SMALLINT", TipoColuna.Int }, { "INT", TipoColuna.Int }, { "INTEGER", TipoColuna.Int },
+            { "BIGINT", TipoColuna.BigInt }, { "FLOAT", TipoColuna.Float }, { "REAL", TipoColuna.Float }, { "DOUBLE", TipoColuna.Float },
+            { "DECIMAL", TipoColuna.Decimal }, { "NUMERIC", TipoColuna.Decimal }, { "MONEY", TipoColuna.Decimal }, { "SMALLMONEY", TipoColuna.Decimal },
+            { "DATETIME", TipoColuna.DataHora }, { "DATETIME2", TipoColuna.DataHora }, { "SMALLDATETIME", TipoColuna.DataHora }, { "DATE", TipoColuna.DataHora },
+            { "UNIQUEIDENTIFIER", TipoColuna.Guid }, { "SYSNAME", TipoColuna.Texto }, { "XML", TipoColuna.Texto }, { "IMAGE", TipoColuna.Binario }
+        };
+
+        private static readonly Type[] Clr =
+        {
+            typeof(bool), typeof(int), typeof(long), typeof(double), typeof(decimal), typeof(DateTime), typeof(Guid), typeof(string), typeof(string), typeof(byte[]), typeof(byte[])
+        };
 
         private readonly Servidor servidor;
         private readonly Saida saida;
@@ -89,7 +96,7 @@ namespace SubstitutoSqlServer
 
         public string Base { get; private set; }
 
-        /// Abre a base (false se não existir), com o catálogo do SQL Server em tabelas temporárias.
+        /// Abre a base (false se não existir), com o catálogo do SQL Server em bases anexadas em memória.
         public bool Abrir(string nome)
         {
             string real = this.servidor.NomeReal(nome);
@@ -106,18 +113,26 @@ namespace SubstitutoSqlServer
             raw.sqlite3_busy_timeout(nova.Handle, 30000);
             using (var comando = nova.CreateCommand())
             {
-                comando.CommandText = "PRAGMA foreign_keys = ON; ATTACH ':memory:' AS sys; ATTACH ':memory:' AS INFORMATION_SCHEMA;" + Catalogo;
+                comando.CommandText = "PRAGMA foreign_keys = ON;" + Catalogo;
                 comando.ExecuteNonQuery();
             }
             nova.CreateFunction<string, object>("serverproperty", p => this.servidor.Propriedade(p));
             nova.CreateFunction("db_name", () => this.Base);
-            nova.CreateFunction<string, long?>("len", t => t == null ? (long?)null : t.TrimEnd(' ').Length, true);
-            nova.CreateFunction<string, string, long?>("charindex", (a, b) => a == null || b == null ? (long?)null : b.IndexOf(a, StringComparison.OrdinalIgnoreCase) + 1, true);
+            nova.CreateFunction<string, long?>("len", t => t?.TrimEnd(' ').Length, true);
+            nova.CreateFunction<string, string, long?>("charindex", (a, b) => a == null || b == null ? null : (long?)b.IndexOf(a, StringComparison.OrdinalIgnoreCase) + 1, true);
             nova.CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpperInvariant());
-            if (this.ligacao != null)
+            Func<string, long?> objecto = objectoNome =>
             {
-                this.ligacao.Dispose();
-            }
+                raw.sqlite3_prepare_v2(nova.Handle, "SELECT rowid FROM main.sqlite_master WHERE name = ?1 COLLATE NOCASE", out sqlite3_stmt st);
+                using (st)
+                {
+                    raw.sqlite3_bind_text(st, 1, (objectoNome ?? "").Substring((objectoNome ?? "").LastIndexOf('.') + 1).Trim('[', ']'));
+                    return raw.sqlite3_step(st) == raw.SQLITE_ROW ? raw.sqlite3_column_int64(st, 0) : (long?)null;
+                }
+            };
+            nova.CreateFunction("object_id", objecto);
+            nova.CreateFunction<string, string, long?>("object_id", (objectoNome, tipo) => objecto(objectoNome));
+            this.ligacao?.Dispose();
             this.ligacao = nova;
             this.Base = real;
             return true;
@@ -137,17 +152,14 @@ namespace SubstitutoSqlServer
             }
         }
 
-        /// Executa um lote; devolve false se parou num erro (já enviado para a saída).
+        /// Executa um lote; devolve false se parou num erro (já enviado para a saída), como o SQL Server.
         public bool ExecutarLote(string lote, Dictionary<string, object> parametros)
         {
             this.parametros = parametros ?? new Dictionary<string, object>();
             this.fonte = lote;
             try
             {
-                foreach (Instrucao instrucao in Sql.Dividir(Sql.Analisar(lote)))
-                {
-                    this.Executar(instrucao);
-                }
+                Sql.Dividir(Sql.Analisar(lote)).ForEach(this.Executar);
                 return true;
             }
             catch (Exception e)
@@ -165,20 +177,17 @@ namespace SubstitutoSqlServer
             {
                 ins.Bloco.ForEach(this.Executar);
             }
-            else if (ins.Se)
-            {
-                if (Convert.ToInt64(this.Escalar(ins.Simbolos, 0, "SELECT CASE WHEN ", " THEN 1 ELSE 0 END") ?? 0L) != 0)
-                {
-                    this.Executar(ins.Entao);
-                }
-                else if (ins.Senao != null)
-                {
-                    this.Executar(ins.Senao);
-                }
-            }
-            else
+            else if (!ins.Se)
             {
                 this.ExecutarSimples(ins.Simbolos);
+            }
+            else if (Convert.ToInt64(this.Escalar(ins.Simbolos, 0, "SELECT CASE WHEN ", " THEN 1 ELSE 0 END") ?? 0L) != 0)
+            {
+                this.Executar(ins.Entao);
+            }
+            else if (ins.Senao != null)
+            {
+                this.Executar(ins.Senao);
             }
         }
 
@@ -187,24 +196,18 @@ namespace SubstitutoSqlServer
             Simbolo p1 = s.Count > 1 ? s[1] : null;
             switch (s[0].Tipo == TipoSimbolo.Palavra ? s[0].Valor : "")
             {
-                case "SET":
-                    if (p1 == null || p1.Tipo != TipoSimbolo.Palavra)
-                    {
-                        throw new ErroSql(50000, "O substituto do SQL Server não suporta variáveis T-SQL.");
-                    }
-                    if (p1.E("NOCOUNT"))
-                    {
-                        this.semContagem = s.Count > 2 && s[2].E("ON");
-                    }
+                case "SET" when p1 != null && p1.Tipo == TipoSimbolo.Palavra:
+                    this.semContagem = p1.E("NOCOUNT") ? s.Count > 2 && s[2].E("ON") : this.semContagem;
                     this.saida.Feito(null, false, false);
                     return;
+                case "SET":
                 case "DECLARE":
                     throw new ErroSql(50000, "O substituto do SQL Server não suporta variáveis T-SQL.");
                 case "USE":
                     string antiga = this.Base;
                     if (p1 == null || !this.Abrir(p1.Valor))
                     {
-                        throw new ErroSql(911, "Database '" + (p1 == null ? "" : p1.Valor) + "' does not exist. Make sure that the name is entered correctly.");
+                        throw new ErroSql(911, "Database '" + p1?.Valor + "' does not exist. Make sure that the name is entered correctly.");
                     }
                     this.saida.MudouBase(antiga, this.Base);
                     this.saida.Feito(null, false, false);
@@ -227,7 +230,8 @@ namespace SubstitutoSqlServer
                     string bd = s[2].E("CURRENT") ? this.Base : this.servidor.NomeReal(s[2].Valor);
                     if (bd == null)
                     {
-                        this.saida.Erro(5011, 14, "User does not have permission to alter database '" + s[2].Valor + "', the database does not exist, or the database is not in a state that allows access checks.");
+                        this.saida.Erro(5011, 14, "User does not have permission to alter database '" + s[2].Valor
+                            + "', the database does not exist, or the database is not in a state that allows access checks.");
                         throw new ErroSql(5069, "ALTER DATABASE statement failed.");
                     }
                     this.MudarNivel(bd, s[6].Valor);
@@ -245,18 +249,17 @@ namespace SubstitutoSqlServer
             var lista = Sql.ListaSelect(s);
             foreach (Resultado r in this.Correr(Sql.Reescrever(this.fonte, s, 0, this.Variavel)))
             {
-                if (r.Nomes == null)
+                Coluna[] colunas = r.Nomes == null ? null : this.Tipificar(r, lista);
+                if (colunas != null)
                 {
-                    this.saida.Feito(this.semContagem ? null : r.Afectadas, false, false);
-                    continue;
+                    this.saida.Colunas(colunas);
+                    r.Linhas.ForEach(l => this.saida.Linha(colunas, l));
                 }
-                Coluna[] colunas = Tipificar(r, lista, this.TipoDeParametro);
-                this.saida.Colunas(colunas);
-                r.Linhas.ForEach(l => this.saida.Linha(colunas, l));
-                this.saida.Feito(this.semContagem ? null : (long?)r.Linhas.Count, true, false);
+                this.saida.Feito(this.semContagem ? null : colunas != null ? r.Linhas.Count : r.Afectadas, colunas != null, false);
             }
         }
 
+        /// BEGIN/COMMIT/ROLLBACK [TRAN], com o contador do SQL Server (@@TRANCOUNT).
         public void Transacao(string comando, bool responder)
         {
             if (comando == "BEGIN" && this.transacoes++ == 0)
@@ -289,61 +292,57 @@ namespace SubstitutoSqlServer
             switch (nome)
             {
                 case "@@VERSION": return Sql.Literal(this.servidor.TextoVersao);
-                case "@@MICROSOFTVERSION": return Sql.Numero(this.servidor.MicrosoftVersion);
+                case "@@MICROSOFTVERSION": return this.servidor.MicrosoftVersion.ToString(CultureInfo.InvariantCulture);
                 case "@@SERVERNAME": return Sql.Literal(Environment.MachineName);
-                case "@@SPID": return Sql.Numero(this.Id);
+                case "@@SPID": return this.Id.ToString(CultureInfo.InvariantCulture);
                 case "@@ROWCOUNT": return "changes()";
                 case "@@IDENTITY": return "last_insert_rowid()";
-                case "@@TRANCOUNT": return Sql.Numero(this.transacoes);
+                case "@@TRANCOUNT": return this.transacoes.ToString(CultureInfo.InvariantCulture);
                 case "@@ERROR": return "0";
                 case "@@LANGUAGE": return "'us_english'";
                 default: return null;
             }
         }
 
-        /// EXEC [dbo.]sp_dbcmptlevel @dbname = N'x', @new_cmptlevel = n (ou argumentos por posição).
+        /// EXEC('lote') ou EXEC [dbo.]procedimento @nome = valor, ... (ou valores por posição).
         private void Exec(List<Simbolo> s)
         {
-            int j = 1;
-            if (j + 1 < s.Count && s[j].Identificador("dbo") && s[j + 1].Op("."))
+            if (s.Count > 2 && s[1].Op("(") && s[2].Tipo == TipoSimbolo.Texto)
             {
-                j += 2;
+                // EXEC('...'): o texto corre como um lote dentro deste
+                string fonte = this.fonte;
+                this.fonte = s[2].Valor;
+                Sql.Dividir(Sql.Analisar(s[2].Valor)).ForEach(this.Executar);
+                this.fonte = fonte;
+                return;
             }
+            int j = s.Count > 2 && s[1].Identificador("dbo") && s[2].Op(".") ? 3 : 1;
             string nome = j < s.Count ? s[j].Valor : "";
             var argumentos = new List<KeyValuePair<string, object>>();
             for (j++; j < s.Count; j++)
             {
-                string chave = null;
-                if (s[j].Tipo == TipoSimbolo.Variavel && j + 1 < s.Count && s[j + 1].Op("="))
+                string chave = s[j].Tipo == TipoSimbolo.Variavel && j + 2 < s.Count && s[j + 1].Op("=") ? s[j].Valor : null;
+                j += chave == null ? 0 : 2;
+                Simbolo v = s[j];
+                if (!v.Op(","))
                 {
-                    chave = s[j].Valor;
-                    j += 2;
-                }
-                if (j < s.Count && !s[j].Op(","))
-                {
-                    Simbolo v = s[j];
-                    object valor = v.Tipo == TipoSimbolo.Texto ? v.Valor
-                        : v.Tipo == TipoSimbolo.Numero ? (object)v.Original
-                        : v.Tipo == TipoSimbolo.Variavel && this.parametros.TryGetValue(v.Original, out object p) ? p
-                        : v.E("NULL") ? null : v.Original;
-                    argumentos.Add(new KeyValuePair<string, object>(chave, valor));
+                    argumentos.Add(new KeyValuePair<string, object>(chave, v.Tipo == TipoSimbolo.Texto || v.Tipo == TipoSimbolo.Numero ? v.Valor
+                        : v.Tipo == TipoSimbolo.Variavel && this.parametros.TryGetValue(v.Original, out object p) ? p : v.E("NULL") ? null : v.Original));
                 }
             }
             this.Procedimento(nome, argumentos);
         }
 
-        /// Procedimento chamado por EXEC ou por RPC com nome.
+        /// Procedimento chamado por EXEC ou por RPC com nome: só sp_dbcmptlevel.
         public void Procedimento(string nome, List<KeyValuePair<string, object>> argumentos)
         {
-            if (!nome.Equals("sp_dbcmptlevel", StringComparison.OrdinalIgnoreCase) && !nome.Equals("dbo.sp_dbcmptlevel", StringComparison.OrdinalIgnoreCase))
+            if (!Regex.IsMatch(nome, @"^(dbo\.)?sp_dbcmptlevel$", RegexOptions.IgnoreCase))
             {
                 throw new ErroSql(2812, "Could not find stored procedure '" + nome + "'.");
             }
-            Func<string, int, object> argumento = (chave, posicao) =>
-            {
-                var porNome = argumentos.Where(a => string.Equals(a.Key, chave, StringComparison.OrdinalIgnoreCase)).ToList();
-                return porNome.Count > 0 ? porNome[0].Value : posicao < argumentos.Count && argumentos[posicao].Key == null ? argumentos[posicao].Value : null;
-            };
+            Func<string, int, object> argumento = (chave, posicao) => argumentos.Any(a => string.Equals(a.Key, chave, StringComparison.OrdinalIgnoreCase))
+                ? argumentos.First(a => string.Equals(a.Key, chave, StringComparison.OrdinalIgnoreCase)).Value
+                : posicao < argumentos.Count && argumentos[posicao].Key == null ? argumentos[posicao].Value : null;
             string pedido = Convert.ToString(argumento("@dbname", 0), CultureInfo.InvariantCulture);
             object nivel = argumento("@new_cmptlevel", 1);
             string bd = pedido == null ? null : this.servidor.NomeReal(pedido);
@@ -362,16 +361,11 @@ namespace SubstitutoSqlServer
 
         private void MudarNivel(string bd, string texto)
         {
-            int minimo = this.servidor.Versao.Major <= 10 ? 80 : this.servidor.Versao.Major == 11 ? 90 : 100;
-            var validos = new List<int>();
-            for (int n = minimo; n <= this.servidor.NivelPorOmissao; n += 10)
-            {
-                validos.Add(n);
-            }
+            int maior = this.servidor.Versao.Major, minimo = maior <= 10 ? 80 : maior == 11 ? 90 : 100;
+            var validos = Enumerable.Range(0, (this.servidor.NivelPorOmissao - minimo) / 10 + 1).Select(k => minimo + 10 * k).ToList();
             if (!int.TryParse(texto, out int nivel) || !validos.Contains(nivel))
             {
-                throw new ErroSql(15048, "Valid values of the database compatibility level are " + string.Join(", ", validos.Take(validos.Count - 1))
-                    + ", or " + validos.Last() + ".");
+                throw new ErroSql(15048, "Valid values of the database compatibility level are " + string.Join(", ", validos.Take(validos.Count - 1)) + ", or " + validos.Last() + ".");
             }
             this.servidor.GravarNivel(bd, nivel);
             this.saida.Feito(null, false, false);
@@ -385,15 +379,11 @@ namespace SubstitutoSqlServer
                 throw new ErroSql(50000, "O substituto do SQL Server só suporta BACKUP DATABASE [x] TO DISK = 'ficheiro'.");
             }
             string bd = this.servidor.NomeReal(s[2].Valor);
-            if (bd == null)
-            {
-                this.saida.Erro(911, 16, "Database '" + s[2].Valor + "' does not exist. Make sure that the name is entered correctly.");
-                throw new ErroSql(3013, "BACKUP DATABASE is terminating abnormally.");
-            }
             string destino = Path.IsPathRooted(s[6].Valor) ? s[6].Valor : Path.Combine(this.servidor.PastaBackup, s[6].Valor);
-            if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(destino))))
+            if (bd == null || !Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(destino))))
             {
-                this.saida.Erro(3201, 16, "Cannot open backup device '" + destino + "'. Operating system error 3(The system cannot find the path specified.).");
+                this.saida.Erro(bd == null ? 911 : 3201, 16, bd == null ? "Database '" + s[2].Valor + "' does not exist. Make sure that the name is entered correctly."
+                    : "Cannot open backup device '" + destino + "'. Operating system error 3(The system cannot find the path specified.).");
                 throw new ErroSql(3013, "BACKUP DATABASE is terminating abnormally.");
             }
             var relogio = Stopwatch.StartNew();
@@ -412,15 +402,13 @@ namespace SubstitutoSqlServer
             this.saida.Feito(null, false, false);
         }
 
-        /// sys.* e INFORMATION_SCHEMA.* a partir da pasta de dados, dos ficheiros e do sqlite_master.
+        /// Preenche sys.* e INFORMATION_SCHEMA.* a partir da pasta de dados, dos ficheiros e do sqlite_master.
         private void AtualizarCatalogo()
         {
             using (var comando = this.ligacao.CreateCommand())
             {
-                comando.CommandText = "DELETE FROM sys.databases; DELETE FROM sys.database_files; DELETE FROM sys.objects; DELETE FROM INFORMATION_SCHEMA.TABLES;"
-                    + "DELETE FROM INFORMATION_SCHEMA.VIEWS; DELETE FROM INFORMATION_SCHEMA.COLUMNS;"
-                    + "INSERT INTO sys.database_files VALUES (1, 0, 'ROWS', $base, $ficheiro, 0, 'ONLINE', $paginas, -1);" + Preencher;
                 string ficheiro = this.servidor.Ficheiro(this.Base);
+                comando.CommandText = Preencher;
                 comando.Parameters.AddWithValue("$base", this.Base);
                 comando.Parameters.AddWithValue("$ficheiro", ficheiro);
                 comando.Parameters.AddWithValue("$paginas", (new FileInfo(ficheiro).Length + 8191) / 8192);
@@ -439,7 +427,7 @@ namespace SubstitutoSqlServer
             }
         }
 
-        /// Corre SQL (já reescrito) no SQLite, instrução a instrução, e devolve os resultados.
+        /// Corre SQL já reescrito no SQLite, instrução a instrução, e devolve os resultados.
         private List<Resultado> Correr(string sql)
         {
             if (Regex.IsMatch(sql, @"\b(sys|INFORMATION_SCHEMA)\b", RegexOptions.IgnoreCase))
@@ -448,24 +436,18 @@ namespace SubstitutoSqlServer
             }
             var resultados = new List<Resultado>();
             sqlite3 bd = this.ligacao.Handle;
-            string resto = sql;
-            while (!string.IsNullOrWhiteSpace(resto))
+            for (string resto = sql; !string.IsNullOrWhiteSpace(resto);)
             {
                 if (raw.sqlite3_prepare_v2(bd, resto, out sqlite3_stmt st, out resto) != raw.SQLITE_OK)
                 {
                     throw ErroSqlite(bd);
                 }
-                if (st == null || st.IsInvalid)
+                using (st)
                 {
-                    continue;
-                }
-                try
-                {
-                    resultados.Add(this.Passos(bd, st));
-                }
-                finally
-                {
-                    st.Dispose();
+                    if (!st.IsInvalid)
+                    {
+                        resultados.Add(this.Passos(bd, st));
+                    }
                 }
             }
             return resultados;
@@ -482,35 +464,31 @@ namespace SubstitutoSqlServer
                 }
                 v = v is bool b ? (b ? 1L : 0L) : v is decimal || v is float ? Convert.ToDouble(v) : v is DateTime d ? d.ToString("yyyy-MM-dd HH:mm:ss.fff")
                     : v is Guid g ? g.ToString().ToUpperInvariant() : v is DateTimeOffset o ? o.ToString("yyyy-MM-dd HH:mm:ss.fffffffzzz") : v;
-                int rc = v == null ? raw.sqlite3_bind_null(st, k)
-                    : v is long || v is int || v is short || v is byte ? raw.sqlite3_bind_int64(st, k, Convert.ToInt64(v))
-                    : v is double x ? raw.sqlite3_bind_double(st, k, x)
-                    : v is byte[] bytes ? raw.sqlite3_bind_blob(st, k, bytes)
+                int rc = v == null ? raw.sqlite3_bind_null(st, k) : v is long || v is int || v is short || v is byte ? raw.sqlite3_bind_int64(st, k, Convert.ToInt64(v))
+                    : v is double x ? raw.sqlite3_bind_double(st, k, x) : v is byte[] bytes ? raw.sqlite3_bind_blob(st, k, bytes)
                     : raw.sqlite3_bind_text(st, k, Convert.ToString(v, CultureInfo.InvariantCulture));
             }
             int n = raw.sqlite3_column_count(st);
-            var r = new Resultado();
+            var r = new Resultado { Linhas = new List<object[]>() };
             if (n > 0)
             {
                 r.Nomes = Enumerable.Range(0, n).Select(i => raw.sqlite3_column_name(st, i).utf8_to_string()).ToArray();
                 r.Declarados = Enumerable.Range(0, n).Select(i => raw.sqlite3_column_decltype(st, i).utf8_to_string()).ToArray();
-                r.Linhas = new List<object[]>();
             }
             int passo;
             while ((passo = raw.sqlite3_step(st)) == raw.SQLITE_ROW)
             {
-                var linha = new object[n];
-                for (int i = 0; i < n; i++)
+                r.Linhas.Add(Enumerable.Range(0, n).Select(i =>
                 {
                     switch (raw.sqlite3_column_type(st, i))
                     {
-                        case raw.SQLITE_INTEGER: linha[i] = raw.sqlite3_column_int64(st, i); break;
-                        case raw.SQLITE_FLOAT: linha[i] = raw.sqlite3_column_double(st, i); break;
-                        case raw.SQLITE_TEXT: linha[i] = raw.sqlite3_column_text(st, i).utf8_to_string(); break;
-                        case raw.SQLITE_BLOB: linha[i] = raw.sqlite3_column_blob(st, i).ToArray(); break;
+                        case raw.SQLITE_INTEGER: return raw.sqlite3_column_int64(st, i);
+                        case raw.SQLITE_FLOAT: return raw.sqlite3_column_double(st, i);
+                        case raw.SQLITE_TEXT: return raw.sqlite3_column_text(st, i).utf8_to_string();
+                        case raw.SQLITE_BLOB: return raw.sqlite3_column_blob(st, i).ToArray();
+                        default: return (object)null;
                     }
-                }
-                r.Linhas?.Add(linha);
+                }).ToArray());
             }
             if (passo != raw.SQLITE_DONE)
             {
@@ -523,41 +501,20 @@ namespace SubstitutoSqlServer
             return r;
         }
 
+        /// Erro do SQLite como erro do SQL Server (número e, nos casos comuns, a mensagem).
         private static ErroSql ErroSqlite(sqlite3 bd)
         {
             string m = raw.sqlite3_errmsg(bd).utf8_to_string();
-            Match x;
-            if ((x = Regex.Match(m, @"^no such table: (?:\w+\.)?(.+)$")).Success)
-            {
-                return new ErroSql(208, "Invalid object name '" + x.Groups[1].Value + "'.");
-            }
-            if ((x = Regex.Match(m, @"^no such column: (.+)$")).Success)
-            {
-                return new ErroSql(207, "Invalid column name '" + x.Groups[1].Value + "'.");
-            }
-            if ((x = Regex.Match(m, @"^(?:table|view|index|trigger) (\S+) already exists$")).Success)
-            {
-                return new ErroSql(2714, "There is already an object named '" + x.Groups[1].Value + "' in the database.");
-            }
-            int numero = m.StartsWith("UNIQUE") ? 2627 : m.StartsWith("NOT NULL") ? 515 : m.StartsWith("FOREIGN KEY") ? 547 : m.Contains("syntax error") ? 102 : 50000;
-            return new ErroSql(numero, m, numero == 102 ? 15 : 16);
+            Match x = Regex.Match(m, @"^(?:no such table: (?:\w+\.)?(?<t>.+)|no such column: (?<c>.+)|(?:table|view|index|trigger) (?<o>\S+) already exists)$");
+            return x.Groups["t"].Success ? new ErroSql(208, "Invalid object name '" + x.Groups["t"].Value + "'.")
+                : x.Groups["c"].Success ? new ErroSql(207, "Invalid column name '" + x.Groups["c"].Value + "'.")
+                : x.Groups["o"].Success ? new ErroSql(2714, "There is already an object named '" + x.Groups["o"].Value + "' in the database.")
+                : m.Contains("syntax error") ? new ErroSql(102, m, 15)
+                : new ErroSql(m.StartsWith("UNIQUE") ? 2627 : m.StartsWith("NOT NULL") ? 515 : m.StartsWith("FOREIGN KEY") ? 547 : 50000, m);
         }
 
-        /// Tipo TDS de cada coluna: o do CAST/CONVERT da lista, senão o declarado, senão o dos valores.
-        /// Tipo SQL de um parâmetro, para "SELECT @p".
-        private string TipoDeParametro(string nome)
-        {
-            object v;
-            if (!this.parametros.TryGetValue(nome, out v) || v == null)
-            {
-                return null;
-            }
-            return v is bool ? "BIT" : v is int || v is short || v is byte ? "INT" : v is long ? "BIGINT" : v is double || v is float ? "FLOAT"
-                : v is decimal ? "DECIMAL(38," + ((decimal.GetBits((decimal)v)[3] >> 16) & 0xFF) + ")" : v is DateTime ? "DATETIME"
-                : v is Guid ? "UNIQUEIDENTIFIER" : v is byte[] ? "VARBINARY" : v is string ? "NVARCHAR" : null;
-        }
-
-        private static Coluna[] Tipificar(Resultado r, List<KeyValuePair<string, bool>> lista, Func<string, string> tipoDeParametro)
+        /// Tipo TDS de cada coluna: o do CAST/CONVERT ou @parâmetro da lista, senão o declarado, senão o dos valores.
+        private Coluna[] Tipificar(Resultado r, List<KeyValuePair<string, bool>> lista)
         {
             int n = r.Nomes.Length;
             bool alinhada = lista != null && lista.Count == n;
@@ -566,134 +523,93 @@ namespace SubstitutoSqlServer
             {
                 var c = new Coluna { Nome = (alinhada ? lista[i].Value : Regex.IsMatch(r.Nomes[i], @"^[A-Za-z_]\w*$")) ? r.Nomes[i] : "" };
                 string declarado = alinhada && lista[i].Key != null ? lista[i].Key : r.Declarados[i];
-                declarado = declarado != null && declarado.StartsWith("@") ? tipoDeParametro(declarado) : declarado;
-                if (!PorDeclaracao(declarado, c) || !r.Linhas.All(l => Converter(l[i], c, out object _)))
+                if (!PorDeclaracao(declarado != null && declarado.StartsWith("@") ? this.TipoDeParametro(declarado) : declarado, c)
+                    || !r.Linhas.All(l => Converter(l[i], c, out object _)))
                 {
-                    c.Tipo = PorValores(r.Linhas, i);
-                    c.Precisao = 38;
-                    c.Escala = 0;
+                    c = new Coluna { Nome = c.Nome, Tipo = PorValores(r.Linhas, i) };
                 }
-                foreach (object[] linha in r.Linhas)
-                {
-                    Converter(linha[i], c, out linha[i]);
-                }
-                if (c.Tipo == TipoColuna.Texto && r.Linhas.Any(l => ((string)l[i])?.Length > 4000))
-                {
-                    c.Tipo = TipoColuna.TextoMax;
-                }
-                if (c.Tipo == TipoColuna.Binario && r.Linhas.Any(l => ((byte[])l[i])?.Length > 8000))
-                {
-                    c.Tipo = TipoColuna.BinarioMax;
-                }
+                r.Linhas.ForEach(l => Converter(l[i], c, out l[i]));
+                c.Tipo = c.Tipo == TipoColuna.Texto && r.Linhas.Any(l => ((string)l[i])?.Length > 4000) ? TipoColuna.TextoMax
+                    : c.Tipo == TipoColuna.Binario && r.Linhas.Any(l => ((byte[])l[i])?.Length > 8000) ? TipoColuna.BinarioMax : c.Tipo;
                 colunas[i] = c;
             }
             return colunas;
         }
 
+        /// Tipo SQL de um parâmetro, para "SELECT @p".
+        private string TipoDeParametro(string nome)
+        {
+            object v = this.parametros.TryGetValue(nome, out v) ? v : null;
+            return v is bool ? "BIT" : v is int || v is short || v is byte ? "INT" : v is long ? "BIGINT" : v is double || v is float ? "FLOAT"
+                : v is decimal ? "DECIMAL(38," + ((decimal.GetBits((decimal)v)[3] >> 16) & 0xFF) + ")" : v is DateTime ? "DATETIME"
+                : v is Guid ? "UNIQUEIDENTIFIER" : v is byte[] ? "VARBINARY" : v is string ? "NVARCHAR" : null;
+        }
+
         private static bool PorDeclaracao(string declarado, Coluna c)
         {
-            if (declarado == null)
+            string d = (declarado ?? "").Replace("[", "").Replace("]", "").Trim().ToUpperInvariant();
+            string b = d.Split('(')[0].Trim();
+            int[] a = d.Contains("(") ? d.Substring(d.IndexOf('(') + 1).TrimEnd(')').Split(',').Select(x => int.TryParse(x.Trim(), out int v) ? v : 0).ToArray() : new int[0];
+            if (Tipos.TryGetValue(b.Split(' ')[0], out TipoColuna tipo))
+            {
+                c.Tipo = tipo;
+            }
+            else if (b.Contains("CHAR") || b.Contains("TEXT") || b.Contains("CLOB") || b.Contains("BINARY") || b.Contains("BLOB"))
+            {
+                c.Tipo = b.Contains("BINARY") || b.Contains("BLOB") ? TipoColuna.Binario : TipoColuna.Texto;
+            }
+            else
             {
                 return false;
             }
-            string d = declarado.Replace("[", "").Replace("]", "").Trim().ToUpperInvariant();
-            int p = d.IndexOf('(');
-            string b = (p < 0 ? d : d.Substring(0, p)).Trim();
-            int[] a = p < 0 ? new int[0] : d.Substring(p + 1).TrimEnd(')').Split(',').Select(x => int.TryParse(x.Trim(), out int v) ? v : 0).ToArray();
-            switch (b)
-            {
-                case "BIT": c.Tipo = TipoColuna.Bit; break;
-                case "TINYINT": case "SMALLINT": case "INT": case "INTEGER": c.Tipo = TipoColuna.Int; break;
-                case "BIGINT": c.Tipo = TipoColuna.BigInt; break;
-                case "FLOAT": case "REAL": case "DOUBLE": case "DOUBLE PRECISION": c.Tipo = TipoColuna.Float; break;
-                case "DATETIME": case "DATETIME2": case "SMALLDATETIME": case "DATE": c.Tipo = TipoColuna.DataHora; break;
-                case "UNIQUEIDENTIFIER": c.Tipo = TipoColuna.Guid; break;
-                case "MONEY": case "SMALLMONEY": case "DECIMAL": case "NUMERIC":
-                    c.Tipo = TipoColuna.Decimal;
-                    c.Precisao = (byte)Math.Clamp(b.Contains("MONEY") ? 19 : a.Length > 0 ? a[0] : 18, 1, 38);
-                    c.Escala = (byte)Math.Clamp(b.Contains("MONEY") ? 4 : a.Length > 1 ? a[1] : 0, 0, c.Precisao);
-                    break;
-                default:
-                    if (b.Contains("CHAR") || b.Contains("TEXT") || b.Contains("CLOB") || b == "SYSNAME" || b == "XML")
-                    {
-                        c.Tipo = TipoColuna.Texto;
-                    }
-                    else if (b.Contains("BINARY") || b.Contains("BLOB") || b == "IMAGE")
-                    {
-                        c.Tipo = TipoColuna.Binario;
-                    }
-                    else
-                    {
-                        return false;
-                    }
-                    break;
-            }
+            c.Precisao = (byte)Math.Clamp(b.Contains("MONEY") ? 19 : a.Length > 0 ? a[0] : 18, 1, 38);
+            c.Escala = (byte)Math.Clamp(b.Contains("MONEY") ? 4 : a.Length > 1 ? a[1] : 0, 0, c.Precisao);
             return true;
         }
 
         private static TipoColuna PorValores(List<object[]> linhas, int i)
         {
-            bool inteiro = false, grande = false, real = false, texto = false, binario = false;
-            foreach (object[] l in linhas)
-            {
-                inteiro |= l[i] is long;
-                grande |= l[i] is long v && (v < int.MinValue || v > int.MaxValue);
-                real |= l[i] is double;
-                texto |= l[i] is string;
-                binario |= l[i] is byte[];
-            }
-            return texto || (binario && (inteiro || real)) ? TipoColuna.Texto : binario ? TipoColuna.Binario : real ? TipoColuna.Float
-                : grande ? TipoColuna.BigInt : TipoColuna.Int;
+            var valores = linhas.Select(l => l[i]).Where(v => v != null).ToList();
+            bool inteiro = valores.Any(v => v is long), real = valores.Any(v => v is double), binario = valores.Any(v => v is byte[]);
+            return valores.Any(v => v is string) || (binario && (inteiro || real)) ? TipoColuna.Texto : binario ? TipoColuna.Binario : real ? TipoColuna.Float
+                : valores.Any(v => v is long x && (x < int.MinValue || x > int.MaxValue)) ? TipoColuna.BigInt : TipoColuna.Int;
         }
 
+        /// Converte um valor do SQLite para o tipo .NET da coluna; false se não for possível.
         private static bool Converter(object v, Coluna c, out object r)
         {
-            r = v;
             var inv = CultureInfo.InvariantCulture;
-            switch (c.Tipo)
+            try
             {
-                case TipoColuna.Bit:
-                    r = v is long l ? l != 0 : v is double d ? d != 0 : v is string t && (t == "0" || t == "1") ? t == "1" : v;
-                    break;
-                case TipoColuna.Int:
-                    r = v is long i && i >= int.MinValue && i <= int.MaxValue ? (object)(int)i : v is long ? "" : v;
-                    break;
-                case TipoColuna.Float:
-                    r = v is long || v is double ? Convert.ToDouble(v) : v;
-                    break;
-                case TipoColuna.Decimal:
-                    try
-                    {
-                        r = v == null ? null : (object)Math.Round(v is string s ? decimal.Parse(s, NumberStyles.Float, inv) : Convert.ToDecimal(v, inv), c.Escala);
-                    }
-                    catch (Exception e) when (e is FormatException || e is OverflowException || e is InvalidCastException)
-                    {
-                        return false;
-                    }
-                    break;
-                case TipoColuna.DataHora:
-                    r = v is string h && DateTime.TryParse(h, inv, DateTimeStyles.None, out DateTime dh) ? dh : v;
-                    break;
-                case TipoColuna.Guid:
-                    r = v is string gs && Guid.TryParse(gs, out Guid g) ? g : v is byte[] gb && gb.Length == 16 ? new Guid(gb) : v;
-                    break;
-                case TipoColuna.Texto:
-                case TipoColuna.TextoMax:
-                    r = v is byte[] bytes ? "0x" + Convert.ToHexString(bytes) : v == null ? null : Convert.ToString(v, inv);
-                    break;
+                r = v == null ? null
+                    : c.Tipo == TipoColuna.Bit ? (v is string t ? (object)(t == "1" ? true : t == "0" ? false : bool.Parse(t)) : Convert.ToDouble(v) != 0)
+                    : c.Tipo == TipoColuna.Int ? (v is long ? checked((int)(long)v) : v)
+                    : c.Tipo == TipoColuna.Float ? (v is long || v is double ? Convert.ToDouble(v) : v)
+                    : c.Tipo == TipoColuna.Decimal ? Math.Round(v is string s ? decimal.Parse(s, NumberStyles.Float, inv) : Convert.ToDecimal(v, inv), c.Escala)
+                    : c.Tipo == TipoColuna.DataHora && v is string h ? DateTime.Parse(h, inv)
+                    : c.Tipo == TipoColuna.Guid && v is string g ? Guid.Parse(g)
+                    : c.Tipo == TipoColuna.Guid && v is byte[] gb && gb.Length == 16 ? new Guid(gb)
+                    : (c.Tipo == TipoColuna.Texto || c.Tipo == TipoColuna.TextoMax) ? (v is byte[] x ? "0x" + Convert.ToHexString(x) : Convert.ToString(v, inv))
+                    : v;
             }
-            Type[] esperados = { typeof(bool), typeof(int), typeof(long), typeof(double), typeof(decimal), typeof(DateTime), typeof(Guid),
-                typeof(string), typeof(string), typeof(byte[]), typeof(byte[]) };
-            Type esperado = esperados[(int)c.Tipo];
-            return r == null || r.GetType() == esperado;
+            catch (Exception e) when (e is FormatException || e is OverflowException || e is InvalidCastException)
+            {
+                r = v;
+                return false;
+            }
+            return r == null || r.GetType() == Clr[(int)c.Tipo];
         }
 
         public void Dispose()
         {
-            if (this.ligacao != null)
-            {
-                this.ligacao.Dispose();
-            }
+            this.ligacao?.Dispose();
+        }
+
+        private sealed class Resultado
+        {
+            public string[] Nomes, Declarados;
+            public List<object[]> Linhas;
+            public long? Afectadas;
         }
     }
 }

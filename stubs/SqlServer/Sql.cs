@@ -255,11 +255,11 @@ namespace SubstitutoSqlServer
                 {
                     j++;
                 }
-                else if (t.E("WITH") && n2 != null && n1.Op("(") && n2.E("NOLOCK"))
+                else if (t.E("WITH") && n1 != null && n1.Op("("))
                 {
-                    j += n3 != null && n3.Op(")") ? 3 : 2;
+                    j = Fecho(s, j + 1);
                 }
-                else if ((t.E("INT") || t.E("BIGINT") || t.E("SMALLINT")) && n1 != null && n1.E("IDENTITY"))
+                else if ((t.Identificador("INT") || t.Identificador("BIGINT") || t.Identificador("SMALLINT")) && n1 != null && n1.E("IDENTITY"))
                 {
                     emitir(j, "INTEGER");
                 }

@@ -63,9 +63,11 @@ for _ in $(seq 1 50); do python3 -c "import socket;socket.create_connection(('12
 
 python3 - "$pasta" "$servidor" "$porta_http" "$porta_t3g" <<'PY'
 import sys, xml.etree.ElementTree as ET
+ET.register_namespace("", "urn:schemas-microsoft-com:asm.v1")
 pasta, servidor, porta_http, porta_t3g = sys.argv[1:]
 inst = pasta + "/instalacao"
 valores = {
+    "Cliente": "false",
     "HelpPath": inst + "/Manuais/ActualizadorGis.pdf",
     "UrlServidorActualizacoes": "http://127.0.0.1:%s/" % porta_http,
     "PastaTrabalho": pasta + "/trabalho",

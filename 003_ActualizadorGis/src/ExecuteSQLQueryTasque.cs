@@ -51,6 +51,14 @@ namespace ActualizadorGis
 			set { _sqlCommandTimeout = value; }
 		}
 
+		private static void Juntar(StringBuilder mensagens, SqlErrorCollection erros)
+		{
+			foreach (SqlError erro in erros)
+			{
+				mensagens.AppendLine(erro.Message);
+			}
+		}
+
 		protected override void DefinirParametrosAntesDeExecutar(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode)
 		{
 		}
@@ -60,7 +68,7 @@ namespace ActualizadorGis
 			StringBuilder mensagens = new StringBuilder();
 			using (SqlDA dal = new SqlDA(_connInfo, this.ToString()))
 			{
-				dal.Connection.InfoMessage += (object s, SqlInfoMessageEventArgs e) => mensagens.AppendLine(e.Message);
+				dal.Connection.InfoMessage += (object s, SqlInfoMessageEventArgs e) => Juntar(mensagens, e.Errors);
 				dal.CommandTimeout = _sqlCommandTimeout;
 				try
 				{
@@ -78,7 +86,7 @@ namespace ActualizadorGis
 				}
 				catch (SqlException ex)
 				{
-					mensagens.AppendLine(ex.Message);
+					Juntar(mensagens, ex.Errors);
 					log = mensagens.ToString();
 					return TasqueResultEnum.Falhou;
 				}

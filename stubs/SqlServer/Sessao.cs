@@ -85,6 +85,7 @@ namespace SubstitutoSqlServer
         private string fonte;
         private bool semContagem;
         private int transacoes;
+        private readonly Dictionary<string, object> contexto = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         public readonly int Id;
 
         public Sessao(Servidor servidor, Saida saida)
@@ -146,6 +147,7 @@ namespace SubstitutoSqlServer
                 this.Transacao("ROLLBACK", false);
             }
             this.semContagem = false;
+            this.contexto.Clear();
             if (!string.Equals(this.Base, baseLogin, StringComparison.OrdinalIgnoreCase))
             {
                 this.Abrir(baseLogin);
@@ -316,7 +318,7 @@ namespace SubstitutoSqlServer
                 this.fonte = fonte;
                 return;
             }
-            int j = s.Count > 2 && s[1].Identificador("dbo") && s[2].Op(".") ? 3 : 1;
+            int j = s.Count > 2 && (s[1].Identificador("dbo") || s[1].Identificador("sys")) && s[2].Op(".") ? 3 : 1;
             string nome = j < s.Count ? s[j].Valor : "";
             var argumentos = new List<KeyValuePair<string, object>>();
             for (j++; j < s.Count; j++)
@@ -333,16 +335,23 @@ namespace SubstitutoSqlServer
             this.Procedimento(nome, argumentos);
         }
 
-        /// Procedimento chamado por EXEC ou por RPC com nome: só sp_dbcmptlevel.
+        /// Procedimento chamado por EXEC ou por RPC com nome: sp_dbcmptlevel e sp_set_session_context
+        /// (guarda o valor no contexto da sessão, que o reset da ligação limpa).
         public void Procedimento(string nome, List<KeyValuePair<string, object>> argumentos)
         {
+            Func<string, int, object> argumento = (chave, posicao) => argumentos.Any(a => string.Equals(a.Key, chave, StringComparison.OrdinalIgnoreCase))
+                ? argumentos.First(a => string.Equals(a.Key, chave, StringComparison.OrdinalIgnoreCase)).Value
+                : posicao < argumentos.Count && argumentos[posicao].Key == null ? argumentos[posicao].Value : null;
+            if (Regex.IsMatch(nome, @"^(sys\.)?sp_set_session_context$", RegexOptions.IgnoreCase))
+            {
+                this.contexto[Convert.ToString(argumento("@key", 0), CultureInfo.InvariantCulture)] = argumento("@value", 1);
+                this.saida.Feito(null, false, false);
+                return;
+            }
             if (!Regex.IsMatch(nome, @"^(dbo\.)?sp_dbcmptlevel$", RegexOptions.IgnoreCase))
             {
                 throw new ErroSql(2812, "Could not find stored procedure '" + nome + "'.");
             }
-            Func<string, int, object> argumento = (chave, posicao) => argumentos.Any(a => string.Equals(a.Key, chave, StringComparison.OrdinalIgnoreCase))
-                ? argumentos.First(a => string.Equals(a.Key, chave, StringComparison.OrdinalIgnoreCase)).Value
-                : posicao < argumentos.Count && argumentos[posicao].Key == null ? argumentos[posicao].Value : null;
             string pedido = Convert.ToString(argumento("@dbname", 0), CultureInfo.InvariantCulture);
             object nivel = argumento("@new_cmptlevel", 1);
             string bd = pedido == null ? null : this.servidor.NomeReal(pedido);

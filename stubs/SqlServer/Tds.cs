@@ -91,7 +91,9 @@ namespace SubstitutoSqlServer
                     break;
                 case 1:
                     this.sessao.ExecutarLote(Encoding.Unicode.GetString(d, Cabecalhos(d), d.Length - Cabecalhos(d)), null);
-                    if (this.ultimoDone < 0)
+                    // O lote acaba num DONE final: o último DONE se nada veio depois dele (um PRINT
+                    // depois do último comando obriga a um DONE novo).
+                    if (this.ultimoDone < 0 || this.r.Position != this.ultimoDone + 12)
                     {
                         this.Done(0xFD, 0, 0, 0);
                     }

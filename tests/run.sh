@@ -8,12 +8,15 @@ livre() { python3 -c 'import socket;s=socket.socket();s.bind(("127.0.0.1",0));pr
 trap 'kill $(cat "$pasta/pids" 2>/dev/null) 2>/dev/null; rm -rf "$pasta"' EXIT
 "$raiz/stubs/amostra/preparar.sh" "$pasta" "$(livre)" "$(livre)" "$(livre)" || { echo "0 passed, 1 failed"; exit 1; }
 
+# O xunit corre no domínio do próprio executável, ao lado dos testes, com a configuração do
+# programa: assim os testes lêem as definições como o ActualizadorGis.exe e carregam os substitutos
+# (System.ServiceProcess) da pasta deles.
 saida="$raiz/tests/ActualizadorGis.Tests/bin/Release/net48"
-cp "$pasta/programa/ActualizadorGis.exe.config" "$saida/ActualizadorGis.Tests.dll.config"
 pacotes=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: *//')
+cp "$pacotes/xunit.runner.console/2.9.3/tools/net48/"xunit.* "$saida/"
+cp "$pasta/programa/ActualizadorGis.exe.config" "$saida/xunit.console.exe.config"
 export PATH="$raiz/stubs/windows:$PATH" MONO_IOMAP=all ACTGIS_STANDINS="$pasta/estado" ACTGIS_AMOSTRA="$pasta"
-mono "$pacotes/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" "$saida/ActualizadorGis.Tests.dll" \
-    -parallel none -noshadow -xml "$pasta/resultados.xml"
+mono "$saida/xunit.console.exe" "$saida/ActualizadorGis.Tests.dll" -noappdomain -parallel none -xml "$pasta/resultados.xml"
 python3 - "$pasta/resultados.xml" <<'PY'
 import sys, xml.etree.ElementTree as ET
 try:

@@ -34,6 +34,7 @@ namespace ActualizadorGis
         /// the cell has no grid when it is constructed.
         /// </summary>
         private bool inited;
+        private bool cliqueNaCelula;
 
         public DatagridViewCheckBoxHeaderCell()
         {
@@ -202,6 +203,7 @@ namespace ActualizadorGis
 
         protected override void OnMouseClick(DataGridViewCellMouseEventArgs e)
         {
+            this.cliqueNaCelula = true;
             if (IsBoxContains(e.X, e.Y))
             {
                 ToggleChecked();
@@ -269,8 +271,23 @@ namespace ActualizadorGis
                 new DataGridViewCellEventHandler(GridCellValueChanged);
             this.DataGridView.CurrentCellDirtyStateChanged +=
                 new EventHandler(GridCurrentCellDirtyStateChanged);
+            this.DataGridView.ColumnHeaderMouseClick +=
+                new DataGridViewCellMouseEventHandler(GridColumnHeaderMouseClick);
 
             SetCellStateOnContents();
+        }
+
+        /// <summary>
+        /// Mono's grid raises only this event for a click on a header cell, without calling the
+        /// cell's OnMouseClick; the flag keeps a grid that calls both from toggling twice.
+        /// </summary>
+        private void GridColumnHeaderMouseClick(object sender, DataGridViewCellMouseEventArgs e)
+        {
+            if (e.ColumnIndex == this.ColumnIndex && !this.cliqueNaCelula)
+            {
+                this.OnMouseClick(e);
+            }
+            this.cliqueNaCelula = false;
         }
 
         private void GridCellValueChanged(object sender, DataGridViewCellEventArgs e)

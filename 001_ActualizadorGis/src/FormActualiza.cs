@@ -199,7 +199,34 @@ namespace ActualizadorGis
         private void mostraLogTarefaSeleccionada()
         {
             ITasque tasque = this.dgvTarefas.CurrentRow != null ? this.dgvTarefas.CurrentRow.DataBoundItem as ITasque : null;
-            this.txtLog.Text = tasque != null ? ComQuebrasDeLinha( tasque.ExecutionResultInfo.Log ) : "";
+            StringBuilder sb = new StringBuilder();
+            if ( tasque != null )
+            {
+                this.juntaLog( sb, tasque, "" );
+            }
+            this.txtLog.Text = ComQuebrasDeLinha( sb.ToString() );
+        }
+
+        /// <summary>
+        /// O log da tarefa e, numa lista, a descrição, o resultado e o log de cada tarefa dela,
+        /// indentados.
+        /// </summary>
+        private void juntaLog( StringBuilder sb, ITasque tasque, string margem )
+        {
+            string log = tasque.ExecutionResultInfo.Log.Trim();
+            if ( log.Length > 0 )
+            {
+                sb.AppendLine( margem + log.Replace( "\n", "\n" + margem ) );
+            }
+            TasqueListGenerica lista = tasque as TasqueListGenerica;
+            if ( lista != null )
+            {
+                foreach ( ITasque filha in lista )
+                {
+                    sb.AppendLine( string.Format( "{0}{1} [{2}]", margem, filha.Descricao, filha.ExecutionResultInfo.Result ) );
+                    this.juntaLog( sb, filha, margem + "    " );
+                }
+            }
         }
 
         private void dgvTarefas_SelectionChanged( object sender, EventArgs e )

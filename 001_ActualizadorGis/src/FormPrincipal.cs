@@ -186,8 +186,9 @@ namespace ActualizadorGis
         {
             try
             {
+                // explorer.exe opens the manual with its program, as the other buttons open folders.
                 var processStartInfo =
-                    new ProcessStartInfo( Program.HelpPath );
+                    new ProcessStartInfo( "explorer.exe", Program.HelpPath );
                 processStartInfo.CreateNoWindow = false;
                 processStartInfo.UseShellExecute = true;
 
@@ -211,7 +212,7 @@ namespace ActualizadorGis
             try
             {
                 var processStartInfo =
-                    new ProcessStartInfo( urlAssistencia );
+                    new ProcessStartInfo( "explorer.exe", urlAssistencia );
                 processStartInfo.CreateNoWindow = false;
                 processStartInfo.UseShellExecute = true;
 
@@ -309,6 +310,9 @@ namespace ActualizadorGis
             // The list is unbound before the refresh so the version list rebinds to the reloaded
             // data.
             listBoxVersoesOnLine.DataSource = null;
+            // A new binding context drops the old list position, which Mono would otherwise apply
+            // to the refilled list even when it is now shorter.
+            listBoxVersoesOnLine.BindingContext = new BindingContext();
 
             using ( MostraProgressoForm progressForm = new MostraProgressoForm( this ) )
             {

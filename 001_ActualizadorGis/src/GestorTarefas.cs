@@ -481,6 +481,7 @@ namespace ActualizadorGis {
 
             // Runs with the execInfo prepared earlier. One of the Prepara methods must have been
             // called first, or both listaTarefas and execInfo are null.
+            listaTarefas.ResetResultado();
             listaTarefas.Executar(execInfo, modo);
 
             //Se foi executado em modo Real

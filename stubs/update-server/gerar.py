@@ -36,7 +36,7 @@ FONTES = AQUI / "fontes"
 PRODUTO = AQUI.parent / "produto"
 
 # Versões dos binários (BIN_<v>.ZIP). RPT, scripts, permissões e manuais são as pastas de fontes/.
-VERSOES_BIN = ["12.0.0.1", "12.0.0.2", "13.0.0.0"]
+VERSOES_BIN = ["12.0.0.0", "12.0.0.1", "12.0.0.2", "13.0.0.0"]
 # Componentes que InstalarComponentesTasqueList regista, com o nome de ficheiro que lá tem.
 COMPONENTES = ["MIROVANConceito.DLL", "MIROVANPrint.DLL", "MIROVANPrintNET.DLL", "GWMapasGIS.DLL",
                "CRUFLGW.DLL", "GWAux.dll", "Transfer3GCom.dll", "FiledocWrapperCOM.dll",

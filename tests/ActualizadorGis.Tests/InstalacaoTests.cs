@@ -37,7 +37,7 @@ namespace ActualizadorGis.Tests
             GestorTarefas gestor = new GestorTarefas(new InstalacaoInfo());
             gestor.CarregaVersoesEScriptsDisponiveisOnline();
 
-            Assert.Equal(new[] { "BIN_12.0.0.1.ZIP", "BIN_12.0.0.2.ZIP" }, Nomes(gestor.ListaVersoesOnline));
+            Assert.Equal(new[] { "BIN_12.0.0.0.ZIP", "BIN_12.0.0.1.ZIP", "BIN_12.0.0.2.ZIP" }, Nomes(gestor.ListaVersoesOnline));
             Assert.Equal(new[] { "SCRIPT_12.0.0.0__12.0.0.1.ZIP", "SCRIPT_12.0.0.1__12.0.0.2.ZIP" }, Nomes(gestor.ListaScriptsOnLine));
             Assert.Equal(new[] { "RPT_12.0.0.1.ZIP", "RPT_12.0.0.2.ZIP" }, Nomes(gestor.ListaRptsOnline));
             Assert.Equal(new[] { "PERMISSOES_12.0.0.2.ZIP" }, Nomes(gestor.ListaActPermissoesOnLine));
@@ -51,7 +51,7 @@ namespace ActualizadorGis.Tests
             GestorTarefas gestor = new GestorTarefas(anual);
             gestor.CarregaVersoesEScriptsDisponiveisOnline();
 
-            Assert.Equal(new[] { "BIN_12.0.0.1.ZIP", "BIN_12.0.0.2.ZIP", "BIN_13.0.0.0.ZIP" }, Nomes(gestor.ListaVersoesOnline));
+            Assert.Equal(new[] { "BIN_12.0.0.0.ZIP", "BIN_12.0.0.1.ZIP", "BIN_12.0.0.2.ZIP", "BIN_13.0.0.0.ZIP" }, Nomes(gestor.ListaVersoesOnline));
             // Os normais só até à origem do anual; o da linha 13.0 fica de fora.
             Assert.Equal(new[] { "SCRIPT_12.0.0.0__12.0.0.1.ZIP", "SCRIPT_12.0.0.1__12.0.0.2.ZIP", "ANUAL_12.0.0.2__13.0.0.0.ZIP" }, Nomes(gestor.ListaScriptsOnLine));
             Assert.True(gestor.VersaoPodeSerInstalada(new VersaoGIS("13.0.0.0")));

@@ -132,7 +132,7 @@ namespace ActualizadorGis
                 if (executionMode == TasqueExecutionModeEnum.Executar)
                 {
                     ComponentesZip cmpZips = (ComponentesZip)executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.VersaoAInstalar);
-                    // Still reports Executed, so having nothing to apply is not treated as a
+                    // Still reports Sucesso, so having nothing to apply is not treated as a
                     // failure.
                     log = String.Format("GWActualizaPermissoes não necessita ser executado nesta versão {0}.", cmpZips == null ? "" : cmpZips.Versao.ToString());
                 }

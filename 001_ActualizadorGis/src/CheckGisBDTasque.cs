@@ -53,7 +53,7 @@ namespace ActualizadorGis
                 
 
             }
-            // Set in every mode, while Texto is set only in RunAndWait.
+            // Set in every mode, while Texto is set only in Executar.
             this.ConnInfo = new SqlConnInfo(_carteira["servidor"].ToString(), _carteira["bd"].ToString(),
                 executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.UtilizadorBD).ToString(), executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.PassUtilBD).ToString());
             this.ConnInfo.Pooling = false;

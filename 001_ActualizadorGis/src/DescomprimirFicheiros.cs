@@ -40,7 +40,7 @@ namespace ActualizadorGis
         protected override TasqueResultEnum ExecutarTasque(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode, out string log)
         {
             log = "";
-            // Reverter only reports Ok. Whatever was cleared is not brought back.
+            // Testar only reports Ok. Whatever was cleared is not brought back.
             if (executionMode == TasqueExecutionModeEnum.Testar) return TasqueResultEnum.Sucesso;
             FileHelper.LimparFolder(HardCodedInfo.PastaTemp);
             return TasqueResultEnum.Sucesso;
@@ -77,7 +77,7 @@ namespace ActualizadorGis
         protected override TasqueResultEnum ExecutarTasque(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode, out string log)
         {
             log = "";
-            // In Reverter this returns Ok without calling the base, so files already extracted
+            // In Testar this returns Sucesso without calling the base, so files already extracted
             // stay where they are.
             if (executionMode == TasqueExecutionModeEnum.Testar) return TasqueResultEnum.Sucesso;
             return base.ExecutarTasque(executionInfo, executionMode, out log);
@@ -171,7 +171,7 @@ namespace ActualizadorGis
         protected override TasqueResultEnum ExecutarTasque(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode, out string log)
         {
             // The permissions folder is deleted recursively, and only in Executar. If the delete
-            // fails, the step ends with Erro and the exception message as its log, before anything
+            // fails, the step ends with Falhou and the exception message as its log, before anything
             // is unpacked.
             if (executionMode == TasqueExecutionModeEnum.Executar)
             {

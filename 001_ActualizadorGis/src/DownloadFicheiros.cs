@@ -41,7 +41,7 @@ namespace ActualizadorGis
         protected override TasqueResultEnum ExecutarTasque(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode, out string log)
         {
             log = "";
-            // Reverter restores nothing. It reports Ok and leaves the folder as it is.
+            // Testar restores nothing. It reports Sucesso and leaves the folder as it is.
             if (executionMode == TasqueExecutionModeEnum.Testar) return TasqueResultEnum.Sucesso;
             FileHelper.LimparFolder(HardCodedInfo.PastaDownload);
             return TasqueResultEnum.Sucesso;

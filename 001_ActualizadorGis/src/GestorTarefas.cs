@@ -473,7 +473,7 @@ namespace ActualizadorGis {
         /// Executa as tarefas criadas em <see cref="criarListaDeTarefas()"/> e devolve o resultado da execução em ReturnResult
         /// 
         /// </summary>
-        /// <param name="modo">Modo de execução (Simulated|Real)</param>
+        /// <param name="modo">Modo de execução (Testar|Executar)</param>
         /// <param name="mpf">Progresso</param>
         /// <returns></returns>
         public TasqueExecutionResultInfo ExecutarUpgrade(TasqueExecutionModeEnum modo,MostraProgressoForm mpf) {
@@ -484,7 +484,7 @@ namespace ActualizadorGis {
             listaTarefas.ResetResultado();
             listaTarefas.Executar(execInfo, modo);
 
-            //Se foi executado em modo Real
+            //Se foi executado em modo Executar
             if(modo == TasqueExecutionModeEnum.Executar) {
 
                

@@ -308,7 +308,7 @@ namespace ActualizadorGis
         protected override ActualizadorGis.TasqueResultEnum ExecutarTasque(ActualizadorGis.ITasqueExecutionInfo executionInfo, ActualizadorGis.TasqueExecutionModeEnum executionMode, out string log)
         {
             log = "";
-            // Only SimulacaoExecucao is checked here. Any other mode, including real execution,
+            // Only Testar is checked here. Any other mode, including real execution,
             // runs the process.
             if (executionMode == TasqueExecutionModeEnum.Testar)
             {

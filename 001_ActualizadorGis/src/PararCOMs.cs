@@ -291,7 +291,7 @@ namespace ActualizadorGis
 
         /// <summary>
         /// Reads the process command line through WMI. A null CommandLine usually means access was
-        /// denied; that throws, which ends the whole task with TerminouComErro through the outer
+        /// denied; that throws, which ends the whole task with Falhou through the outer
         /// catch.
         /// </summary>
         private static string getCommandLines(Process processs)

@@ -51,7 +51,7 @@ namespace ActualizadorGis
             catch (Exception ex)
             {
                 // Any exception, such as one raised while querying processes, goes to the log and
-                // turns the result into Erro instead of propagating.
+                // turns the result into Falhou instead of propagating.
                 strLog.AppendLine(String.Format("Erro durante a execução: {0}", ex.Message));
                 result = TasqueResultEnum.Falhou;
             }

@@ -31,7 +31,7 @@ namespace ActualizadorGis
             var logStr = new StringBuilder();
 
             log = "";
-            // Simulation mode never prompts or kills. An empty list also ends with Ignorado, not
+            // Simulation mode never prompts or kills. An empty list also ends with NaoExecutado, not
             // success.
             if( executionMode == TasqueExecutionModeEnum.Testar || _processNameListToClose == null || _processNameListToClose.Count == 0)
             {
@@ -69,7 +69,7 @@ namespace ActualizadorGis
                 buffProcessToKill.AppendLine().AppendLine().Append("Deseja fechar os processos?");
 
                 // This is a modal dialog, so the update blocks until the user answers. No and
-                // Cancel both make the result TerminouComErro; only Cancel writes to the log.
+                // Cancel both make the result Falhou; only Cancel writes to the log.
                 DialogResult answer = MessageBox.Show(buffProcessToKill.ToString(), Descricao, MessageBoxButtons.YesNoCancel);
                 switch( answer )
                 {

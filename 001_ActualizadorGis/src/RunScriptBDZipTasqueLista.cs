@@ -8,8 +8,8 @@ using System.IO;
 namespace ActualizadorGis
 {
     /// <summary>
-    /// Builds the scripts of one packaged database zip for one client row (carteira). In Build mode
-    /// it only tests the FE connection; in RunAndWait it queues one script task per .sql file found
+    /// Builds the scripts of one packaged database zip for one client row (carteira). In Testar mode
+    /// it only tests the FE connection; in Executar it queues one script task per .sql file found
     /// in the unzipped folder.
     /// </summary>
     public class RunScriptBDZipTasqueLista: TasqueListGenerica
@@ -67,7 +67,7 @@ namespace ActualizadorGis
             if (executionMode == TasqueExecutionModeEnum.Testar)
             {
                 // Only when UpdateFE is set and this zip's name has not yet been marked as
-                // handled. The key is the zip name here but the .sql name in RunAndWait, so marks
+                // handled. The key is the zip name here but the .sql name in Executar, so marks
                 // made there do not suppress this test.
                 if ((!BDFETratada.ContainsKey(Path.GetFileName(_scriptBD.NomeDoFicheiro))
                     ||

@@ -50,7 +50,7 @@ namespace ActualizadorGis
         protected override TasqueResultEnum ExecutarTasque(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode, out string log)
         {
             log = "";
-            // In RunAndWait, finding no BAT files is reported as an error, and the message lists
+            // In Executar, finding no BAT files is reported as an error, and the message lists
             // the folders searched.
             if (executionMode == TasqueExecutionModeEnum.Executar && this.listaTasques.Count == 0)
             {

@@ -189,7 +189,7 @@ namespace ActualizadorGis
                         result = TasqueResultEnum.ConcluiuComErros;
                         // The [ACTGISAVISO_INI]/[ACTGISAVISO_FIM] markers wrap the message so it
                         // can be told apart from the lower warning level. Both levels return
-                        // Aviso, so the markers are the only difference.
+                        // ConcluiuComErros, so the markers are the only difference.
                         sqlMessages.AppendFormat("[ACTGISAVISO_INI]BD \"{0}\" com {1} GB de {2} GB maximo para um SQL Express![ACTGISAVISO_FIM]", this._carteira["bd"].ToString(), Math.Round((decimal)currentDBSize / 1024 / 1024 / 1024, 3), Math.Round((decimal)SQLExpressMaxDBSize / 1024 / 1024 / 1024, 3));
                     }
                 }
@@ -223,9 +223,9 @@ namespace ActualizadorGis
             List<ScriptBD> listaScripts = executionInfo.GetPropertyValue<List<ScriptBD>>((int)ExecucaoInfoPropertyEnum.ListaScriptsBD);
 
             bool fazBackupBD_GDOC = false;
-            // In Assistente mode the zip files are not scanned, so fazBackupBD_GDOC stays false
+            // In Testar mode the zip files are not scanned, so fazBackupBD_GDOC stays false
             // there.
-            if (executionMode != TasqueExecutionModeEnum.Testar)//Assistente vai falhar se tentar!
+            if (executionMode != TasqueExecutionModeEnum.Testar)//Em teste os zips ainda não foram descarregados!
             {
                 foreach (ScriptBD script in listaScripts)
                 {
@@ -375,7 +375,7 @@ namespace ActualizadorGis
 
         protected override TasqueResultEnum ExecutarTasque(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode, out string log)
         {
-            // A row with no GDOC server or database is skipped with NotSet rather than an error,
+            // A row with no GDOC server or database is skipped with NaoExecutado rather than an error,
             // before any connection is tried.
             if (string.IsNullOrEmpty(Convert.ToString(this._carteira["servidor_doc"])) ||
                 string.IsNullOrEmpty(Convert.ToString(this._carteira["bd_doc"])))
@@ -465,7 +465,7 @@ namespace ActualizadorGis
         {
             log = "";
             TasqueResultEnum result = TasqueResultEnum.Falhou;
-            // Assistente mode returns NotSet without sending. The result starts as Erro, so every
+            // Testar mode returns NaoExecutado without sending. The result starts as Falhou, so every
             // other path must set it explicitly.
             if (executionMode == TasqueExecutionModeEnum.Testar)
             {
@@ -745,7 +745,7 @@ namespace ActualizadorGis
                     {
                         // A missing version in SYS_CFG is read as "1".
                         string lVersaoAtual = (string)dal.ExecuteScalar(new SqlQueryInfo("SELECT versao FROM SYS_CFG", "RunScriptBDTasque.P"), "1");
-                        // Preparar rejects the script when its origin version is lower than the
+                        // Testar rejects the script when its origin version is lower than the
                         // database's current version.
                         if (this._script.VersaoOrigem.CompareTo(lVersaoAtual) < 0)
                         {

@@ -5,7 +5,7 @@
 # actualizações e uma pasta offline da versão 12.0.0.2, e arranca em 127.0.0.1 os substitutos do
 # SQL Server, do servidor de actualizações e do Transfer3G. Escreve a configuração do programa
 # (PASTA/programa/ActualizadorGis.exe.config) apontada para eles. Usado pelo iniciar.sh e pelos testes.
-# Uso: preparar.sh PASTA PORTA_SQL PORTA_HTTP PORTA_TRANSFER3G
+# Uso: preparar.sh PASTA PORTA_SQL PORTA_HTTP PORTA_TRANSFER3G   (MODO_FECHO_ANUAL=true: modo de fecho anual)
 set -euo pipefail
 aqui=$(cd "$(dirname "$0")" && pwd)
 raiz=$(cd "$aqui/../.." && pwd)
@@ -62,12 +62,13 @@ echo $! >> "$pasta/pids"
 for _ in $(seq 1 50); do python3 -c "import socket;socket.create_connection(('127.0.0.1',$porta_http),1)" 2>/dev/null && break; sleep 0.2; done
 
 python3 - "$pasta" "$servidor" "$porta_http" "$porta_t3g" <<'PY'
-import sys, xml.etree.ElementTree as ET
+import os, sys, xml.etree.ElementTree as ET
 ET.register_namespace("", "urn:schemas-microsoft-com:asm.v1")
 pasta, servidor, porta_http, porta_t3g = sys.argv[1:]
 inst = pasta + "/instalacao"
 valores = {
     "Cliente": "false",
+    "ModoFechoAnual": os.environ.get("MODO_FECHO_ANUAL", "false"),
     "HelpPath": inst + "/Manuais/ActualizadorGis.pdf",
     "UrlServidorActualizacoes": "http://127.0.0.1:%s/" % porta_http,
     "PastaTrabalho": pasta + "/trabalho",

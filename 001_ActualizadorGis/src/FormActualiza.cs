@@ -16,6 +16,7 @@ namespace ActualizadorGis
     {
         private readonly GestorTarefas gestor;
         private bool emExecucao = false;
+        private bool actualizou = false;
         private string ficheiroRelatorio = null;
 
         public FormActualiza( GestorTarefas gestor )
@@ -107,6 +108,7 @@ namespace ActualizadorGis
                     mpf.AppendMensagem( modo == TasqueExecutionModeEnum.Testar ? "A testar a actualização..." : "A executar a actualização..." );
                     resultado = this.gestor.ExecutarUpgrade( modo, mpf );
                 }
+                this.actualizou |= modo == TasqueExecutionModeEnum.Executar;
                 this.mostraResultado( modo, resultado );
                 this.escreveRelatorio( modo );
             }
@@ -180,11 +182,16 @@ namespace ActualizadorGis
             this.mostraLogTarefaSeleccionada();
         }
 
+        /// <summary>
+        /// Os avisos são os da última actualização a sério feita nesta janela; os de uma janela
+        /// anterior não se mostram.
+        /// </summary>
         private void mostraAvisos()
         {
+            bool mostra = this.actualizou && this.gestor.TemAvisos;
             this.lvAvisos.BeginUpdate();
             this.lvAvisos.Items.Clear();
-            foreach ( GestorTarefas.AvisoTask aviso in this.gestor.Avisos )
+            foreach ( GestorTarefas.AvisoTask aviso in mostra ? this.gestor.Avisos : new System.Collections.Generic.List<GestorTarefas.AvisoTask>() )
             {
                 ListViewItem item = new ListViewItem( UmaLinha( aviso.TaskPath.Replace( "»", " " ), " > " ) );
                 item.SubItems.Add( UmaLinha( aviso.Aviso, " " ) );
@@ -193,7 +200,7 @@ namespace ActualizadorGis
                 this.lvAvisos.Items.Add( item );
             }
             this.lvAvisos.EndUpdate();
-            this.gbAvisos.Visible = this.gestor.TemAvisos;
+            this.gbAvisos.Visible = mostra;
         }
 
         private void mostraLogTarefaSeleccionada()
@@ -223,7 +230,7 @@ namespace ActualizadorGis
             {
                 foreach ( ITasque filha in lista )
                 {
-                    sb.AppendLine( string.Format( "{0}{1} [{2}]", margem, filha.Descricao, filha.ExecutionResultInfo.Result ) );
+                    sb.AppendLine( string.Format( "{0}{1} [{2}]", margem, filha.Descricao, TextoResultado( filha.ExecutionResultInfo.Result ) ) );
                     this.juntaLog( sb, filha, margem + "    " );
                 }
             }

@@ -188,7 +188,7 @@ namespace ActualizadorGis
             {
                 // explorer.exe opens the manual with its program, as the other buttons open folders.
                 var processStartInfo =
-                    new ProcessStartInfo( "explorer.exe", Program.HelpPath );
+                    new ProcessStartInfo( "explorer.exe", "\"" + Program.HelpPath + "\"" );
                 processStartInfo.CreateNoWindow = false;
                 processStartInfo.UseShellExecute = true;
 

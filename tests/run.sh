@@ -16,7 +16,9 @@ pacotes=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: 
 cp "$pacotes/xunit.runner.console/2.9.3/tools/net48/"xunit.* "$saida/"
 cp "$pasta/programa/ActualizadorGis.exe.config" "$saida/xunit.console.exe.config"
 export PATH="$raiz/stubs/windows:$PATH" MONO_IOMAP=all ACTGIS_STANDINS="$pasta/estado" ACTGIS_AMOSTRA="$pasta"
-mono "$saida/xunit.console.exe" "$saida/ActualizadorGis.Tests.dll" -noappdomain -parallel none -xml "$pasta/resultados.xml"
+# As janelas (Windows Forms) precisam de um ecrã: sem $DISPLAY, o Xvfb.
+ecra=(); [ -n "${DISPLAY:-}" ] || ecra=(xvfb-run -a)
+"${ecra[@]}" mono "$saida/xunit.console.exe" "$saida/ActualizadorGis.Tests.dll" -noappdomain -parallel none -xml "$pasta/resultados.xml"
 python3 - "$pasta/resultados.xml" <<'PY'
 import sys, xml.etree.ElementTree as ET
 try:

@@ -41,9 +41,10 @@ namespace ActualizadorGis
 
             if (executionMode == TasqueExecutionModeEnum.Executar)
             {
-                // Sorted by folder name, so tools run in ordinal key order, for example
-                // PERMISSOES_10 before PERMISSOES_9.
-                SortedDictionary<string, PermissionFilePair> pairs = new SortedDictionary<string, PermissionFilePair>();
+                // Sorted by folder name with its numbers compared by value, so tools run from the
+                // oldest version up, for example PERMISSOES_9 before PERMISSOES_10.
+                SortedDictionary<string, PermissionFilePair> pairs = new SortedDictionary<string, PermissionFilePair>(Comparer<string>.Create((a, b) =>
+                    string.CompareOrdinal(Regex.Replace(a, @"\d+", d => d.Value.PadLeft(10, '0')), Regex.Replace(b, @"\d+", d => d.Value.PadLeft(10, '0')))));
                 // The pattern becomes CarregaNovasPermissoes*.txt, which also picks up suffixed
                 // variants. The regex then accepts only the exact name, so variants are dropped.
                 // If two exact matches share a key, the later one overwrites the earlier.

@@ -332,11 +332,11 @@ namespace ActualizadorGis
                 return;
 
             int countUnChecked = 0;
-            // Every row's value in this column is cast to bool, so a null or non-bool value throws
-            // here. The counter actually counts checked rows, despite its name.
+            // A null value (such as the new row's) counts as unchecked. The counter actually counts
+            // checked rows, despite its name.
             foreach (DataGridViewRow row in DataGridView.Rows)
             {
-                if ((bool)row.Cells[ColumnIndex].Value)
+                if (row.Cells[ColumnIndex].Value as bool? == true)
                 {
                     countUnChecked++;
                 }

@@ -43,8 +43,9 @@ namespace ActualizadorGis
                 }
             }
 
-            // If the installed version is not in the online list, the first entry is preselected.
-            if (ori == -1)
+            // If the installed version is not in the online list, the first entry is preselected;
+            // an empty list leaves nothing selected.
+            if (ori == -1 && listaOri.Count > 0)
             {
                 ori = 0;
             }

@@ -227,9 +227,9 @@ namespace ActualizadorGis
         private void btComponentServices_Click(object sender, EventArgs e)
         {
             Process proc = Process.Start( "DCOMCNFG.EXE" );
-            // Waits at most one second for DCOMCNFG to exit before its exit code is checked.
-            proc.WaitForExit( 1000 );
-            if ( proc.ExitCode != 0 )
+            // Waits at most one second for DCOMCNFG to exit; its exit code is checked only if it
+            // has exited by then.
+            if ( proc.WaitForExit( 1000 ) && proc.ExitCode != 0 )
             {
                 MessageBox.Show( "Não foi possível abrir o Component Services", Properties.Resources.TituloAplicacao,
                         MessageBoxButtons.OK, MessageBoxIcon.Error );
@@ -238,8 +238,10 @@ namespace ActualizadorGis
 
         private void btVersaoCompInstal_Click( object sender, EventArgs e )
         {
-            FormVersaoComponentes form = new FormVersaoComponentes( this.gestorTarefas.InstInfo );
-            form.ShowDialog();
+            using ( FormVersaoComponentes form = new FormVersaoComponentes( this.gestorTarefas.InstInfo ) )
+            {
+                form.ShowDialog();
+            }
         }
 
         private void btLogs_Click( object sender, EventArgs e )
@@ -323,13 +325,14 @@ namespace ActualizadorGis
                     this.actualizaListaVersoesOnLine();
                     this.preencheControlosComObjecto();
                     this.MudaEstadoBotoes( true );
+                    groupBoxActualizacao.Enabled = true;
                 }
                 catch ( Exception ex )
                 {
                     MessageBox.Show( ex.Message, Properties.Resources.TituloAplicacao,
                             MessageBoxButtons.OK, MessageBoxIcon.Error );
                     // After a failed refresh, every update action stays disabled until a later
-                    // refresh succeeds.
+                    // refresh succeeds, which enables the update group again.
                     this.MudaEstadoBotoes( false );
                     groupBoxActualizacao.Enabled = false;
                 }

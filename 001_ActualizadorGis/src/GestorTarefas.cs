@@ -486,8 +486,10 @@ namespace ActualizadorGis {
 
             //Se foi executado em modo Executar
             if(modo == TasqueExecutionModeEnum.Executar) {
+                // Warnings are collected only after a real run, not a simulated one, and before
+                // the tasks that ran are switched off below.
+                ProcessAvisosFromTasks();
 
-               
                 //Desabilitar tarefas executadas
                 foreach (ITasque tsk in listaTarefas) {                    
                     // In a real run, successful or partly successful tasks are switched off so
@@ -497,8 +499,6 @@ namespace ActualizadorGis {
                         tsk.ExecutarTarefa = false;
                     }
                 }
-                // Warnings are collected only after a real run, not a simulated one.
-                ProcessAvisosFromTasks();
             }
 
 

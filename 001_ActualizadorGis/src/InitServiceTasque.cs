@@ -40,12 +40,13 @@ namespace ActualizadorGis
             }
             else
             {
-                // Start does not wait for the service. StartPending counts as not running, so
-                // Start is called again, which can throw.
-                ServiceController service = new ServiceController(_servico);
-                if (service.Status != ServiceControllerStatus.Running)
+                // Start does not wait for the service. A service already starting is left to come up.
+                using (ServiceController service = new ServiceController(_servico))
                 {
-                    service.Start();
+                    if (service.Status != ServiceControllerStatus.Running && service.Status != ServiceControllerStatus.StartPending)
+                    {
+                        service.Start();
+                    }
                 }
             }
             return TasqueResultEnum.Sucesso;            

@@ -587,13 +587,13 @@ namespace ActualizadorGis
                         , comAppName, FromCOMPlusApp, ToCOMPlusApp));
                     retVal = TasqueResultEnum.Falhou;
                 }
-                else if (existeCom && existeComAppDestino == false)
+                else if (existeCom && existeComAppDestino == false && appInfoTo != null)
                 {
                     //fazer aqui o move do com
                     try
                     {
-                        // In this branch both applications exist, because a component was found in
-                        // the source. So appInfoFrom and appInfoTo are not null here.
+                        // In this branch both applications exist: the component was found in the
+                        // source, and a missing destination failed above.
                         if (executionMode == TasqueExecutionModeEnum.Executar)
                         {
                             object comToMove = COMCLSIDToMove;

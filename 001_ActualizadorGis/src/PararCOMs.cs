@@ -296,12 +296,13 @@ namespace ActualizadorGis
         /// </summary>
         private static string getCommandLines(Process processs)
         {
-            ManagementObjectSearcher commandLineSearcher = new ManagementObjectSearcher(
-                   "SELECT CommandLine FROM Win32_Process WHERE ProcessId = " + processs.Id);
-
             StringBuilder sb = new StringBuilder();
 
-            foreach (ManagementObject commandLine in commandLineSearcher.Get())
+            using (ManagementObjectSearcher commandLineSearcher = new ManagementObjectSearcher(
+                   "SELECT CommandLine FROM Win32_Process WHERE ProcessId = " + processs.Id))
+            using (ManagementObjectCollection commandLines = commandLineSearcher.Get())
+            foreach (ManagementObject commandLine in commandLines)
+            using (commandLine)
             {
                 var objClt = commandLine["CommandLine"];
 

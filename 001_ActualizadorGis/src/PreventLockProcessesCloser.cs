@@ -38,9 +38,9 @@ namespace ActualizadorGis
                 return TasqueResultEnum.NaoExecutado;
             }
 
+            var processesToClose = new List<Process>();
             try
             {
-                var processesToClose = new List<Process>();
 
                 var buffProcessToKill = new StringBuilder();
                 buffProcessToKill.AppendLine("Os seguintes processos foram encontrados em execução:");
@@ -126,6 +126,7 @@ namespace ActualizadorGis
                                 try
                                 {
                                     proc.Kill();
+                                    proc.WaitForExit();
                                 }
                                 catch (Exception killExc)
                                 {
@@ -147,6 +148,13 @@ namespace ActualizadorGis
             {
                 logStr.AppendLine(String.Format("Erro durante a execução: {0}", exc.Message));
                 resultado = TasqueResultEnum.Falhou;
+            }
+            finally
+            {
+                foreach (var proc in processesToClose)
+                {
+                    proc.Dispose();
+                }
             }
 
             log = logStr.ToString();

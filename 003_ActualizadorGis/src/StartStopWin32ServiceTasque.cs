@@ -69,9 +69,9 @@ namespace ActualizadorGis
 		    log = "";
 			if (!string.IsNullOrEmpty(ServiceName))
 			{
+                ServiceController sc = null;
                 try
                 {
-                    ServiceController sc = null;
                     try
                     {
                         // The constructor does not check that the service exists; reading Status
@@ -86,6 +86,7 @@ namespace ActualizadorGis
                         // or stop still end as Falhou.
                         if (IgnoreIfNotExists)
                         {
+                            sc?.Dispose();
                             sc = null;
                             log += string.Format("[Ignorado por indicação] Serviço «{0}» não encontrado.{1}", ServiceName, Environment.NewLine);
                             resultCode = TasqueResultEnum.Sucesso;
@@ -278,6 +279,13 @@ namespace ActualizadorGis
                     }
                     resultCode = TasqueResultEnum.Falhou;
                 }
+                finally
+                {
+                    if (sc != null)
+                    {
+                        sc.Dispose();
+                    }
+                }
 			}
             return resultCode;
 		}
@@ -301,9 +309,8 @@ namespace ActualizadorGis
                 {
                     if (noModoStringSeparada)
                     {
-                        str.Append(c);
-                        // Always true after the Append, so the quoted run is emitted even if it
-                        // was empty apart from the quote.
+                        // The closing quote ends the quoted run, which is emitted without its
+                        // quotes; an empty run is dropped.
                         if (str.Length > 0)
                         {
                             listaArgs.Add(str.ToString());

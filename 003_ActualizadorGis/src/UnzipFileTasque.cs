@@ -101,9 +101,8 @@ namespace ActualizadorGis
 					log = string.Format("A pasta {0} não existe.", _pastaDestino);
 					return TasqueResultEnum.Falhou;
 				}
-				// With the default placeholder name this check still runs, so test mode fails
-				// unless executionInfo recognises the placeholder as a property.
-				if (_propertyListaFicheiros.Length > 0 && !executionInfo.IsProperty(_propertyListaFicheiros))
+				// The default placeholder name is skipped here, as in execute mode.
+				if (_propertyListaFicheiros.Length > 0 && _propertyListaFicheiros != DEFAULT_PROPERTYLISTAFICHEIROS && !executionInfo.IsProperty(_propertyListaFicheiros))
 				{
 					log = string.Format("Propriedade inválida {0}.", _propertyListaFicheiros);
 					return TasqueResultEnum.Falhou;

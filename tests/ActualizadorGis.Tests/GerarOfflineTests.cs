@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Xunit;
 
 namespace ActualizadorGis.Tests
@@ -34,6 +35,26 @@ namespace ActualizadorGis.Tests
             Assert.Equal(new[] { "BIN_12.0.0.2.ZIP", "CRRuntime_12_4_mlb.msi", "CheckGIS.SQL", "MANUAIS_12.0.0.1.ZIP", "MANUAIS_12.0.0.2.ZIP", "PERMISSOES_12.0.0.2.ZIP", "RPT_12.0.0.1.ZIP", "RPT_12.0.0.2.ZIP",
                 "SCRIPT_12.0.0.1__12.0.0.2.ZIP", Path.Combine("ScriptsExtra", "ScriptsExtra_Manutencao.zip") }, ficheiros);
             Assert.Equal("BIN_12.0.0.2.ZIP", new GestorTarefas(instalacao).ObterVersaoNaPasta(pasta).NomeDoFicheiro);
+        }
+
+        [Fact]
+        public void SemVersoesOnlineAJanelaAbreSemEscolha()
+        {
+            string versoes = Path.Combine(Amostra.Pasta, "servidor-actualizacoes", "versoes.txt");
+            string lista = File.ReadAllText(versoes);
+            File.WriteAllText(versoes, "");
+            try
+            {
+                using (FormGerarOffline form = new FormGerarOffline(new InstalacaoInfo()))
+                {
+                    ComboBox origem = (ComboBox)form.Controls.Find("cbVersionOri", true).Single();
+                    Assert.Null(origem.SelectedItem);
+                }
+            }
+            finally
+            {
+                File.WriteAllText(versoes, lista);
+            }
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.ServiceProcess;
 using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
@@ -78,6 +79,8 @@ namespace ActualizadorGis.Tests
                 info.PutPropertyValue("Extraidos", new List<string>());
 
                 Assert.Equal(TasqueResultEnum.Falhou, new UnzipFileTasque(zip, destino, "NaoExiste").Executar(info, TasqueExecutionModeEnum.Testar));
+                // Sem propriedade indicada, o teste passa como a execução.
+                Assert.Equal(TasqueResultEnum.Sucesso, new UnzipFileTasque(zip, destino).Executar(info, TasqueExecutionModeEnum.Testar));
                 UnzipFileTasque unzip = new UnzipFileTasque(zip, destino, "Extraidos", true);
                 Assert.Equal(TasqueResultEnum.Sucesso, unzip.Executar(info, TasqueExecutionModeEnum.Testar));
                 Assert.Empty(Directory.GetFileSystemEntries(destino));
@@ -88,6 +91,24 @@ namespace ActualizadorGis.Tests
                 Assert.Equal(new[] { extraido }, ((List<string>)info.GetPropertyValue("Extraidos")).ToArray());
                 // O .sfv ao lado tem o CRC32 do ficheiro.
                 Assert.Equal("manual.txt 10DBBEC4", File.ReadAllText(extraido + ".sfv"));
+            }
+        }
+
+        [Fact]
+        public void StartStopWin32ServiceTasqueIniciaComOsArgumentosSemAspas()
+        {
+            string nome = "Teste" + Guid.NewGuid().ToString("N");
+            RegistoServicos.Registar(nome);
+            try
+            {
+                StartStopWin32ServiceTasque iniciar = new StartStopWin32ServiceTasque(nome, true, false, "-porta 1 \"C:\\Programas GIS\\x\"");
+                Assert.Equal(TasqueResultEnum.Sucesso, iniciar.Executar(null, TasqueExecutionModeEnum.Executar));
+                string[] linhas = File.ReadAllLines(Path.Combine(RegistoServicos.PastaServicos, nome + ".txt"));
+                Assert.Equal(new[] { "Running", "-porta 1 C:\\Programas GIS\\x" }, linhas);
+            }
+            finally
+            {
+                RegistoServicos.Desregistar(nome);
             }
         }
 

@@ -41,7 +41,6 @@ namespace ActualizadorGis
             var processesToClose = new List<Process>();
             try
             {
-
                 var buffProcessToKill = new StringBuilder();
                 buffProcessToKill.AppendLine("Os seguintes processos foram encontrados em execução:");
                 foreach (var processNameToKill in _processNameListToClose.Keys)

@@ -167,8 +167,8 @@ namespace ActualizadorGis
                 // scalar comes back empty.
                 bool isSqlExpress = Convert.ToBoolean(lDAL.ExecuteScalar(new SqlQueryInfo("SELECT CAST(CASE WHEN CAST(SERVERPROPERTY('Edition') AS VARCHAR(MAX)) COLLATE Latin1_General_CI_AI LIKE '%EXPRESS%' COLLATE Latin1_General_CI_AI THEN 1 ELSE 0 END AS BIT)", "ValidarDBSizeSQLExpressTask.1"), true));
                 // Sums page counts of the data files (type 0) in sys.database_files, which the
-                // Express limit counts; log files are left out. A page is 8 KB, so 1,000 pages give 1,000 * 8 * 1024 =
-                // 8,192,000 bytes. The cast to BIGINT before multiplying keeps large page counts
+                // Express limit counts; log files are left out. A page is 8 KB, so 1,000 pages
+                // give 1,000 * 8 * 1024 = 8,192,000 bytes. The cast to BIGINT before multiplying keeps large page counts
                 // from overflowing INT.
                 ulong currentDBSize = Convert.ToUInt64(lDAL.ExecuteScalar(new SqlQueryInfo("SELECT SUM(CAST(m.size AS BIGINT) * 8 * 1024) [size] FROM sys.database_files m WHERE m.type = 0", "ValidarDBSizeSQLExpressTask.1"), 0UL));
 

@@ -331,23 +331,22 @@ namespace ActualizadorGis
             if (DataGridView == null)
                 return;
 
-            int countUnChecked = 0;
-            // A null value (such as the new row's) counts as unchecked. The counter actually counts
-            // checked rows, despite its name.
+            int countChecked = 0;
+            // A null value (such as the new row's) counts as unchecked.
             foreach (DataGridViewRow row in DataGridView.Rows)
             {
                 if (row.Cells[ColumnIndex].Value as bool? == true)
                 {
-                    countUnChecked++;
+                    countChecked++;
                 }
             }
             // A grid with zero rows lands here and shows unchecked.
-            if (countUnChecked == 0)
+            if (countChecked == 0)
             {
                 //all unchecked
                 CheckBoxState = CheckBoxStateHelper.SetUnchecked(CheckBoxState, true);
             }
-            else if (countUnChecked < DataGridView.RowCount)
+            else if (countChecked < DataGridView.RowCount)
             {
                 //mixed
                 CheckBoxState = CheckBoxStateHelper.SetMixed(CheckBoxState, true);
@@ -505,9 +504,9 @@ namespace ActualizadorGis
         /// </summary>
         public static CheckBoxState SetModulo(CheckBoxState state, bool value, int trueModulo, int falseModulo)
         {
-            var durty = GetDurty(state);
-            var quotient = durty / 4;
-            var mod = durty % 4;
+            var index = ToIndex(state);
+            var quotient = index / 4;
+            var mod = index % 4;
             if (mod == trueModulo && value == true) return state;
             if (mod != trueModulo && value == false) return state;
             return Restore(quotient, value ? trueModulo : falseModulo);
@@ -520,15 +519,15 @@ namespace ActualizadorGis
         /// </summary>
         public static CheckBoxState SetQuotient(CheckBoxState state, bool value, int trueQuotient, int falseQuotient)
         {
-            var durty = GetDurty(state);
-            var quotient = durty / 4;
-            var mod = durty % 4;
+            var index = ToIndex(state);
+            var quotient = index / 4;
+            var mod = index % 4;
             if (quotient == trueQuotient && value == true) return state;
             if (quotient != trueQuotient && value == false) return state;
             return Restore(value ? trueQuotient : falseQuotient, mod);
         }
 
-        static int GetDurty(CheckBoxState value)
+        static int ToIndex(CheckBoxState value)
         {
             return (int)value - 1;
         }

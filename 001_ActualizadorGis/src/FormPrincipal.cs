@@ -266,12 +266,12 @@ namespace ActualizadorGis
             dlg.FileName = "GISInstalacaoInfo";
             if ( dlg.ShowDialog() == DialogResult.OK )
             {
-                string newFilePath = this.gestorTarefas.InstInfo.SaveToXML( dlg.FileName );
+                string mensagemErro = this.gestorTarefas.InstInfo.SaveToXML( dlg.FileName );
                 // SaveToXML returns an empty string on success. Any other text is the failure
                 // detail shown to the user.
-                if ( newFilePath.Length > 0 )
+                if ( mensagemErro.Length > 0 )
                 {
-                    MessageBox.Show( String.Format( "Não foi possível criar o ficheiro {0}{1}{2}", dlg.FileName, Environment.NewLine, newFilePath ), Properties.Resources.TituloAplicacao,
+                    MessageBox.Show( String.Format( "Não foi possível criar o ficheiro {0}{1}{2}", dlg.FileName, Environment.NewLine, mensagemErro ), Properties.Resources.TituloAplicacao,
                         MessageBoxButtons.OK, MessageBoxIcon.Error );
                 }
             }
@@ -358,9 +358,9 @@ namespace ActualizadorGis
             bool algumaCarteiraParaAtualizar = false;
             // At least one portfolio must have carteira_pode checked. Convert.ToBoolean throws on
             // a DBNull value, so the column must hold a boolean in every row.
-            foreach ( DataRow newSelectRowListRow in this.gestorTarefas.InstInfo.Carteiras.Rows )
+            foreach ( DataRow carteira in this.gestorTarefas.InstInfo.Carteiras.Rows )
             {
-                if ( Convert.ToBoolean( newSelectRowListRow["carteira_pode"] ) == true )
+                if ( Convert.ToBoolean( carteira["carteira_pode"] ) == true )
                 {
                     algumaCarteiraParaAtualizar = true;
                     break;
@@ -388,9 +388,9 @@ namespace ActualizadorGis
         {
             bool algumaCarteiraParaAtualizar = false;
             // Same check as btActualiza_Click. The two must stay in step.
-            foreach ( DataRow newSelectRowListRow in this.gestorTarefas.InstInfo.Carteiras.Rows )
+            foreach ( DataRow carteira in this.gestorTarefas.InstInfo.Carteiras.Rows )
             {
-                if ( Convert.ToBoolean( newSelectRowListRow["carteira_pode"] ) == true )
+                if ( Convert.ToBoolean( carteira["carteira_pode"] ) == true )
                 {
                     algumaCarteiraParaAtualizar = true;
                     break;
@@ -480,7 +480,7 @@ namespace ActualizadorGis
 
             // The update window takes 80% of the current screen height, rounded down. For example,
             // 1080 becomes 864.
-            form.Height = ( int )Math.Floor( (decimal)Screen.FromControl( this ).Bounds.Height * (decimal)0.8 );
+            form.Height = ( int )Math.Floor( (decimal)Screen.FromControl( this ).Bounds.Height * 0.8m );
 
             if ( this.WindowState == FormWindowState.Maximized )
             {

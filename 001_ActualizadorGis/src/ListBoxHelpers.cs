@@ -21,12 +21,12 @@ namespace ActualizadorGis
             {
                 // Starts at int.MinValue so the first item always wins; an empty list leaves the
                 // extent at 0 through the clamp below.
-                int longuestLength = int.MinValue;
+                int longestLength = int.MinValue;
                 foreach (var item in lb.Items)
                 {
-                    longuestLength = Math.Max(longuestLength, (int)Math.Round(graphics.MeasureString(item.ToString(), lb.Font).Width));
+                    longestLength = Math.Max(longestLength, (int)Math.Round(graphics.MeasureString(item.ToString(), lb.Font).Width));
                 }
-                lb.HorizontalExtent = Math.Max(longuestLength, 0);
+                lb.HorizontalExtent = Math.Max(longestLength, 0);
             }
         }
 

@@ -19,7 +19,7 @@ namespace ActualizadorGis
         /// Divider length used when DividerWidthCustom yields no value, and the initial custom
         /// length.
         /// </summary>
-        static int MIN_DIVIDER_WIDTH = 50;
+        static int DEFAULT_DIVIDER_WIDTH = 50;
         bool _ShowDivider;
         DividerWidthModeEnum _DividerWidthMode;
         int _DividerWidthCustom;
@@ -30,7 +30,7 @@ namespace ActualizadorGis
             base.SplitterWidth = 5;
             _ShowDivider = false;
             _DividerWidthMode = DividerWidthModeEnum.FullLine;
-            _DividerWidthCustom = MIN_DIVIDER_WIDTH;
+            _DividerWidthCustom = DEFAULT_DIVIDER_WIDTH;
             _DividerMargin = 5;
         }
         [System.ComponentModel.Description("Determines the thickness of the splitter.")]
@@ -124,7 +124,7 @@ namespace ActualizadorGis
 
                 // In Custom mode this uses the custom length; otherwise it starts at 50 and
                 // FullLine replaces it below.
-                ancho = DividerWidthCustom ?? MIN_DIVIDER_WIDTH;
+                ancho = DividerWidthCustom ?? DEFAULT_DIVIDER_WIDTH;
 
                 if (Orientation == Orientation.Horizontal)
                 {

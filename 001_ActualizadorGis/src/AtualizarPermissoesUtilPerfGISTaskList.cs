@@ -156,9 +156,9 @@ namespace ActualizadorGis
             /// <summary>
             /// Turns "ActualizaPermissoes.txt" into the search pattern "ActualizaPermissoes*.txt".
             /// </summary>
-            internal static readonly string ACTUALIZAPERMISSOES_FILENAME_LIST = String.Concat(ACTUALIZAPERMISSOES_FILENAME.Replace(".", "*."));
+            internal static readonly string ACTUALIZAPERMISSOES_FILENAME_LIST = ACTUALIZAPERMISSOES_FILENAME.Replace(".", "*.");
             internal static readonly string CARREGAPERMISSOES_FILENAME = "CarregaNovasPermissoes.txt";
-            internal static readonly string CARREGAPERMISSOES_FILENAME_LIST = String.Concat(CARREGAPERMISSOES_FILENAME.Replace(".", "*."));
+            internal static readonly string CARREGAPERMISSOES_FILENAME_LIST = CARREGAPERMISSOES_FILENAME.Replace(".", "*.");
             
             public PermissionFilePair()
             {

@@ -46,7 +46,7 @@ namespace ActualizadorGis
         /// Only the file name is compared, in upper case, so any folder path or letter case still
         /// matches.
         /// </summary>
-        private static bool CheckIfFileShoudBeIgnored(string filename)
+        private static bool CheckIfFileShouldBeIgnored(string filename)
         {
             return _ignoredFiles.ContainsKey(filename.ToUpper());
         }
@@ -59,11 +59,11 @@ namespace ActualizadorGis
             // run time, after the earlier steps have filled the folder.
             Clear();
 
-            string destinationPath = (string)executionInfo.GetPropertyValue(HardCodedInfo.PastaActualizar);
+            string pastaActualizar = (string)executionInfo.GetPropertyValue(HardCodedInfo.PastaActualizar);
             string programFilesPath = (string)executionInfo.GetPropertyValue(HardCodedInfo.PastaInstalacao);
-            foreach (string file in Directory.GetFiles(destinationPath))
+            foreach (string file in Directory.GetFiles(pastaActualizar))
             {
-                if (!CheckIfFileShoudBeIgnored(Path.GetFileName(file)))
+                if (!CheckIfFileShouldBeIgnored(Path.GetFileName(file)))
                 {
                     AddTasque(new CopyFileTasque(file, programFilesPath, true));
                 }

@@ -147,24 +147,24 @@ namespace ActualizadorGis
         protected override void DefinirParametrosAntesDeExecutar(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode)
         {
             Clear();
-            var itensRpts = (List<ComponentesZip>)executionInfo.GetPropertyValue(21);
+            var itensPermissoes = (List<ComponentesZip>)executionInfo.GetPropertyValue(21);
             //dois passos. 1- vai ordenar da versao mais antiga para a mais recente
             //2ª passo, vai meter as cópias
             var aux = new SortedList<VersaoGIS, ComponentesZip>();
-            foreach (var item in itensRpts)
+            foreach (var item in itensPermissoes)
             {
                 aux.Add(item.Versao, item);
             }
 
             //copias
-            foreach (var compRpts in aux.Values)
+            foreach (var compPermissoes in aux.Values)
             {
-                var baseDir = compRpts.OnLine ? HardCodedInfo.PastaDownload : compRpts.UrlFicheiro;
+                var baseDir = compPermissoes.OnLine ? HardCodedInfo.PastaDownload : compPermissoes.UrlFicheiro;
                 // Each permissions archive gets its own subfolder named after the file without its
                 // extension, e.g. "p.zip" goes to PastaTempGISPermissoes\p.
                 AddTasque(
-                    new UnzipFileSemPrepararTasque(System.IO.Path.Combine(baseDir, compRpts.NomeDoFicheiro),
-                            System.IO.Path.Combine(HardCodedInfo.PastaTempGISPermissoes, System.IO.Path.GetFileNameWithoutExtension(compRpts.NomeDoFicheiro))));
+                    new UnzipFileSemPrepararTasque(System.IO.Path.Combine(baseDir, compPermissoes.NomeDoFicheiro),
+                            System.IO.Path.Combine(HardCodedInfo.PastaTempGISPermissoes, System.IO.Path.GetFileNameWithoutExtension(compPermissoes.NomeDoFicheiro))));
             }
         }
 
@@ -265,13 +265,13 @@ namespace ActualizadorGis
             }
             catch (Exception) { }
             //copias
-            foreach (var compRpts in aux.Values)
+            foreach (var compManuais in aux.Values)
             {
-                var baseDir = compRpts.OnLine ? HardCodedInfo.PastaDownload : compRpts.UrlFicheiro;
+                var baseDir = compManuais.OnLine ? HardCodedInfo.PastaDownload : compManuais.UrlFicheiro;
                 // All manuals share one target folder and are unpacked oldest version first.
                 // dropChecksumFile is true for every archive.
                 AddTasque(
-                    new UnzipFileSemPrepararTasque(System.IO.Path.Combine(baseDir, compRpts.NomeDoFicheiro), finalPath, dropChecksumFile:true));
+                    new UnzipFileSemPrepararTasque(System.IO.Path.Combine(baseDir, compManuais.NomeDoFicheiro), finalPath, dropChecksumFile:true));
             }
         }
     }

@@ -112,8 +112,8 @@ namespace ActualizadorGis
         protected override void DefinirParametrosAntesDeExecutar(ITasqueExecutionInfo executionInfo, TasqueExecutionModeEnum executionMode)
         {
             Clear();
-            var itensRpts = (List<ComponentesZip>)executionInfo.GetPropertyValue(21);
-            foreach (var item in itensRpts)
+            var itensPermissoes = (List<ComponentesZip>)executionInfo.GetPropertyValue(21);
+            foreach (var item in itensPermissoes)
             {
                 AddTasque(new DownloadFileTasque(item.UrlFicheiro,
                     System.IO.Path.Combine(HardCodedInfo.PastaDownload,item.NomeDoFicheiro)));

@@ -125,8 +125,7 @@ namespace ActualizadorGis
                     {
                         try
                         {
-                            var vComAppInstance = ComAppInstance.InstanceID;
-                            object oComAppInstance = vComAppInstance;
+                            object oComAppInstance = ComAppInstance.InstanceID;
 
                             // test to see if the process exists
                             Process.GetProcessById(int.Parse(ComAppInstance.PID));
@@ -294,12 +293,12 @@ namespace ActualizadorGis
         /// denied; that throws, which ends the whole task with Falhou through the outer
         /// catch.
         /// </summary>
-        private static string getCommandLines(Process processs)
+        private static string getCommandLines(Process process)
         {
             StringBuilder sb = new StringBuilder();
 
             using (ManagementObjectSearcher commandLineSearcher = new ManagementObjectSearcher(
-                   "SELECT CommandLine FROM Win32_Process WHERE ProcessId = " + processs.Id))
+                   "SELECT CommandLine FROM Win32_Process WHERE ProcessId = " + process.Id))
             using (ManagementObjectCollection commandLines = commandLineSearcher.Get())
             foreach (ManagementObject commandLine in commandLines)
             using (commandLine)
@@ -312,7 +311,7 @@ namespace ActualizadorGis
                 }
                 else
                 {
-                    throw new Exception(string.Format("Não foi possivel obter os parametros do processo {0} (pid: {1}). Sugere-se um restart à máquina.", processs.ProcessName, processs.Id ));
+                    throw new Exception(string.Format("Não foi possivel obter os parametros do processo {0} (pid: {1}). Sugere-se um restart à máquina.", process.ProcessName, process.Id ));
                 }
             }
 

@@ -115,7 +115,7 @@ namespace ActualizadorGis
                 {
                     ITasque candidate = null;
                     bool lIsTasqueToInsertBeforeCurrentTasqueBeingExecuted = false;
-                    ScriptBD bdfe = new ScriptBD(Path.GetFileName(scriptPath), folderZip, _scriptBD.VersaoOrigem, _scriptBD.VersaoDestino);
+                    ScriptBD scriptFicheiro = new ScriptBD(Path.GetFileName(scriptPath), folderZip, _scriptBD.VersaoOrigem, _scriptBD.VersaoDestino);
                     if (_rgFE.IsMatch(scriptPath))
                     {
                         if (!BDFETratada.ContainsKey(Path.GetFileName(scriptPath))
@@ -141,7 +141,7 @@ namespace ActualizadorGis
                                 connInfo.Pooling = false;
                                 // The false flag is passed only for FE and GDOC scripts; main
                                 // database scripts use the constructor's default.
-                                candidate = new RunScriptBDTasque(bdfe, connInfo, false);
+                                candidate = new RunScriptBDTasque(scriptFicheiro, connInfo, false);
                                 // FE scripts are inserted before the task currently running, not
                                 // appended.
                                 lIsTasqueToInsertBeforeCurrentTasqueBeingExecuted = true;
@@ -172,7 +172,7 @@ namespace ActualizadorGis
                                 executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.PassUtilBD).ToString()
                             );
                             connInfo.Pooling = false;
-                            candidate = new RunScriptBDTasque(bdfe, connInfo, false);
+                            candidate = new RunScriptBDTasque(scriptFicheiro, connInfo, false);
                         }
                     }
                     else
@@ -185,7 +185,7 @@ namespace ActualizadorGis
                             executionInfo.GetPropertyValue(ExecucaoInfoPropertyEnum.PassUtilBD).ToString()
                         );
                         connInfo.Pooling = false;
-                        candidate = new RunScriptBDTasque(bdfe, connInfo);
+                        candidate = new RunScriptBDTasque(scriptFicheiro, connInfo);
                     }
 
                     if (candidate != null)

@@ -105,7 +105,7 @@ namespace ActualizadorGis
                             return TasqueResultEnum.Sucesso;
                         }
 
-                        string newFile = Path.Combine(Path.GetDirectoryName(_batchfile), string.Format("{0}.bak", Path.GetFileName(_batchfile)));
+                        string backupFile = Path.Combine(Path.GetDirectoryName(_batchfile), string.Format("{0}.bak", Path.GetFileName(_batchfile)));
                         string batchfilePatched = Path.Combine(Path.GetDirectoryName(_batchfile), string.Format("{0}.new", Path.GetFileName(_batchfile)));
                         bool lRequerBackup = false;
                         // The CRCs cover line text only, without line breaks, so a change in line
@@ -133,7 +133,7 @@ namespace ActualizadorGis
                                     }
                                     else
                                     {
-                                        bool lReuqireSlashRn = false;
+                                        bool lTerminaComNovaLinha = false;
                                         if (reader.BaseStream.CanSeek)
                                         {
                                             // Seeking past the reader's buffer works only because
@@ -144,10 +144,10 @@ namespace ActualizadorGis
                                             char c = (char)reader.Read();
                                             if (Environment.NewLine.IndexOf(c) > -1)
                                             {
-                                                lReuqireSlashRn = true;
+                                                lTerminaComNovaLinha = true;
                                             }
                                         }
-                                        if (!lReuqireSlashRn)
+                                        if (!lTerminaComNovaLinha)
                                         {
                                             writer.Write(currentLine);
                                         }
@@ -184,7 +184,7 @@ namespace ActualizadorGis
                             {
                                 // File.Replace moves the original to .bak, overwriting any earlier
                                 // one, and puts the .new file in its place.
-                                File.Replace(batchfilePatched, _batchfile, newFile, true);
+                                File.Replace(batchfilePatched, _batchfile, backupFile, true);
                             }
                             else
                             {

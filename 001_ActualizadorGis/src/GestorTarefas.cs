@@ -502,8 +502,7 @@ namespace ActualizadorGis {
             }
 
 
-            TasqueExecutionResultInfo ret = listaTarefas.ExecutionResultInfo;
-            return ret;
+            return listaTarefas.ExecutionResultInfo;
         }
 
         private void preparaLogs(TasqueExecutionModeEnum modo, MostraProgressoForm mpf) {
@@ -525,22 +524,20 @@ namespace ActualizadorGis {
         }
         void listaTarefas_BeforeActionExecute(object sender, TasqueEventArgs e) {
             if (loggFicheiro != null) {
-                string profundidade = "";
                 // PadLeft on an empty string produces one tab per depth level. For example, Nivel
                 // 2 gives two tabs.
-                string profundidadePadRight = profundidade.PadLeft(e.Tasque.Nivel, '\t');
+                string indentacao = "".PadLeft(e.Tasque.Nivel, '\t');
 
-                loggFicheiro.Log("{0}{1}", profundidadePadRight, e.Tasque);
+                loggFicheiro.Log("{0}{1}", indentacao, e.Tasque);
             }
         }
         void listaTarefas_AfterActionExecute(object sender, TasqueEventArgs e) {
             if (loggFicheiro != null) {
-                string profundidade = "";
-                string profundidadePadRight = profundidade.PadLeft(e.Tasque.Nivel, '\t');
+                string indentacao = "".PadLeft(e.Tasque.Nivel, '\t');
 
                 // The :n format prints the seconds with group separators and two decimals, for
                 // example 1,234.50.
-                loggFicheiro.Log("{0}{1} [{2:n}]", profundidadePadRight, e.Tasque.ExecutionResultInfo, e.Tasque.ExecutionResultInfo.Tempo.TotalSeconds);
+                loggFicheiro.Log("{0}{1} [{2:n}]", indentacao, e.Tasque.ExecutionResultInfo, e.Tasque.ExecutionResultInfo.Tempo.TotalSeconds);
             }
         }
         #endregion

@@ -673,7 +673,7 @@ namespace ActualizadorGis
                 // creating an unnamed application.
                 if (string.IsNullOrEmpty(COMPlusAppName))
                 {
-                    sbLog.AppendLine(string.Format("Nome da COM+ App a criar não indicado!"));
+                    sbLog.AppendLine("Nome da COM+ App a criar não indicado!");
                     return TasqueResultEnum.Falhou;
                 }
 
@@ -751,7 +751,7 @@ namespace ActualizadorGis
                 COMAdminCatalog cat = new COMAdminCatalog();
                 if (string.IsNullOrEmpty(COMPlusAppName))
                 {
-                    sbLog.AppendLine(string.Format("Nome da COM+ App a remover não indicado!"));
+                    sbLog.AppendLine("Nome da COM+ App a remover não indicado!");
                     return TasqueResultEnum.Falhou;
                 }
 

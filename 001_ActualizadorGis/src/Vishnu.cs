@@ -526,8 +526,8 @@ namespace ActualizadorGis
             VersaoGIS versao = (VersaoGIS)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.VersaoAInstalarEmVersaoGIS);
 
             //WARNING: Deprecated Feature: sp_dbcmptlevel for the compatibility level of SQL Server 2012 (11.x) -> ALTER DATABASE [database_name] SET COMPATIBILITY_LEVEL= 110
-            string queryAlter = "EXEC dbo.sp_dbcmptlevel @dbname=N'{0}', @new_cmptlevel={1} ";
-            string queryRight = "ALTER DATABASE [{0}] SET COMPATIBILITY_LEVEL = {1}";
+            string querySpDbCmptLevel = "EXEC dbo.sp_dbcmptlevel @dbname=N'{0}', @new_cmptlevel={1} ";
+            string queryAlterDatabase = "ALTER DATABASE [{0}] SET COMPATIBILITY_LEVEL = {1}";
 
             DataTable table = (DataTable)executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.Carteiras);
             foreach (DataRow r in table.Rows)
@@ -559,11 +559,11 @@ namespace ActualizadorGis
                         if (sqlVersionMajor >= 10)
                         {
                             //WARNING: Deprecated Feature: sp_dbcmptlevel for the compatibility level of SQL Server 2012 (11.x) -> use ALTER DATABASE
-                            query = string.Format(queryRight, Convert.ToString(r["bd"]).Replace("]", "]]"), minCompatLevel);
+                            query = string.Format(queryAlterDatabase, Convert.ToString(r["bd"]).Replace("]", "]]"), minCompatLevel);
                         }
                         else
                         {
-                            query = string.Format(queryAlter, Convert.ToString(r["bd"]).Replace("'", "''"), minCompatLevel);
+                            query = string.Format(querySpDbCmptLevel, Convert.ToString(r["bd"]).Replace("'", "''"), minCompatLevel);
                         }
 
                         if (!string.IsNullOrEmpty(query))
@@ -575,19 +575,19 @@ namespace ActualizadorGis
                     }
                     else
                     {
-                        SqlConnInfo aux = new SqlConnInfo(servidor, bd, executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UtilizadorBD).ToString(), executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.PassUtilBD).ToString());
-                        aux.Pooling = false;
+                        SqlConnInfo connInfo = new SqlConnInfo(servidor, bd, executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UtilizadorBD).ToString(), executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.PassUtilBD).ToString());
+                        connInfo.Pooling = false;
                         // When no change is needed, or the database is skipped, a harmless version
                         // query is queued anyway. This gives the row an entry carrying the
                         // explanatory text.
-                        this.AddTasque(new ExecuteSQLQueryTasque("SELECT (@@MICROSOFTVERSION / 0x01000000)", aux, string.Format("Não é preciso alterar o modo de compatibilidade da bd {0}, já se encontra com o nível {1}", bd, currentCompatLevel)));
+                        this.AddTasque(new ExecuteSQLQueryTasque("SELECT (@@MICROSOFTVERSION / 0x01000000)", connInfo, string.Format("Não é preciso alterar o modo de compatibilidade da bd {0}, já se encontra com o nível {1}", bd, currentCompatLevel)));
                     }
                 }
                 else
                 {
-                    SqlConnInfo aux = new SqlConnInfo(servidor, bd, executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UtilizadorBD).ToString(), executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.PassUtilBD).ToString());
-                    aux.Pooling = false;
-                    this.AddTasque(new ExecuteSQLQueryTasque("SELECT (@@MICROSOFTVERSION / 0x01000000)", aux, string.Format("Bd {0} ignorada.", bd)));
+                    SqlConnInfo connInfo = new SqlConnInfo(servidor, bd, executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.UtilizadorBD).ToString(), executionInfo.GetPropertyValue((int)ExecucaoInfoPropertyEnum.PassUtilBD).ToString());
+                    connInfo.Pooling = false;
+                    this.AddTasque(new ExecuteSQLQueryTasque("SELECT (@@MICROSOFTVERSION / 0x01000000)", connInfo, string.Format("Bd {0} ignorada.", bd)));
                 }
             }
         }
@@ -710,20 +710,20 @@ namespace ActualizadorGis
         {
             if (executionMode == TasqueExecutionModeEnum.Executar)
             {
-                string texto;
+                string caminhoScript;
 
                 if (this._script.OnLine)
                 {
-                    texto = Path.Combine(HardCodedInfo.PastaDownload, this._script.NomeDoFicheiro);
+                    caminhoScript = Path.Combine(HardCodedInfo.PastaDownload, this._script.NomeDoFicheiro);
                 }
                 else
                 {
-                    texto = this._script.UrlFicheiro;
+                    caminhoScript = this._script.UrlFicheiro;
                 }
 
                 // The script text is read from disk only in Executar mode, so in other modes Texto
                 // stays as set in the constructor. Encoding.Default is the system ANSI code page.
-                this.Texto = File.ReadAllText(texto, Encoding.Default);
+                this.Texto = File.ReadAllText(caminhoScript, Encoding.Default);
             }
         }
 

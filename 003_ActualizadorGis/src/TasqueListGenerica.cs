@@ -161,11 +161,11 @@ namespace ActualizadorGis
 
 			if (listaTasques.Count > 0)
 			{
-				HReportElement take = hre.AddChild(HReportBlockTypes.Taskblock);
+				HReportElement blocoTasques = hre.AddChild(HReportBlockTypes.Taskblock);
 
 				foreach (ITasque tk in listaTasques)
 				{
-					take.AddChild(tk.HResultado());
+					blocoTasques.AddChild(tk.HResultado());
 				}
 			}
 			return hre;

@@ -116,10 +116,10 @@ namespace ActualizadorGis
 					// Assumes the property already holds a List<string>; a null value or other
 					// type throws. Files are appended, so several unzip steps can accumulate into
 					// one list.
-					List<string> temp = (List<string>)executionInfo.GetPropertyValue(_propertyListaFicheiros);
-					temp.AddRange(listaFicheirosExtraidos);
+					List<string> listaFicheiros = (List<string>)executionInfo.GetPropertyValue(_propertyListaFicheiros);
+					listaFicheiros.AddRange(listaFicheirosExtraidos);
 					// Put back after mutating the list in place.
-					executionInfo.PutPropertyValue(_propertyListaFicheiros, temp);
+					executionInfo.PutPropertyValue(_propertyListaFicheiros, listaFicheiros);
 				}
 			}
 

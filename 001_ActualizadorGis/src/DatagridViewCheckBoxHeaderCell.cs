@@ -283,6 +283,9 @@ namespace ActualizadorGis
         /// </summary>
         private void GridColumnHeaderMouseClick(object sender, DataGridViewCellMouseEventArgs e)
         {
+            if (UnhookIfReplaced())
+                return;
+
             if (e.ColumnIndex == this.ColumnIndex && !this.cliqueNaCelula)
             {
                 this.OnMouseClick(e);
@@ -292,6 +295,9 @@ namespace ActualizadorGis
 
         private void GridCellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
+            if (UnhookIfReplaced())
+                return;
+
             if (this.headerCheckBoxClicked)
                 return;
 
@@ -304,6 +310,9 @@ namespace ActualizadorGis
 
         private void GridCurrentCellDirtyStateChanged(object sender, EventArgs e)
         {
+            if (UnhookIfReplaced())
+                return;
+
             if (DataGridView == null)
                 return;
 
@@ -313,6 +322,22 @@ namespace ActualizadorGis
                 // and not only when the cell loses focus.
                 DataGridView.CommitEdit(DataGridViewDataErrorContexts.Commit);
             }
+        }
+
+        /// <summary>
+        /// Mono leaves a header cell that the column no longer holds (the grid rebuilds its columns
+        /// on each new DataSource) with its grid and column index, so that cell stays hooked; it
+        /// unhooks itself on the first grid event it gets, instead of toggling the rows again.
+        /// </summary>
+        private bool UnhookIfReplaced()
+        {
+            if (DataGridView == null || this.OwningColumn.HeaderCell == this)
+                return false;
+
+            this.DataGridView.CellValueChanged -= GridCellValueChanged;
+            this.DataGridView.CurrentCellDirtyStateChanged -= GridCurrentCellDirtyStateChanged;
+            this.DataGridView.ColumnHeaderMouseClick -= GridColumnHeaderMouseClick;
+            return true;
         }
 
         private void RowCheckboxClick(DataGridViewCell checkBox)

@@ -4,6 +4,8 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 
 namespace ActualizadorGis.Tests
@@ -150,6 +152,26 @@ namespace ActualizadorGis.Tests
             {
                 Directory.Delete(instalacao, true);
                 Directory.Move(copia, instalacao);
+            }
+        }
+
+        [Fact]
+        public void OCabecalhoDasCarteirasDesmarcaTodasDepoisDeRefrescar()
+        {
+            using (FormPrincipal form = new FormPrincipal(new InstalacaoInfo()))
+            {
+                form.Show();
+                Application.DoEvents();
+                ((Button)form.Controls.Find("btRefrescar", true).Single()).PerformClick();
+                DataGridView grelha = (DataGridView)form.Controls.Find("dgridviewCarteiras", true).Single();
+                grelha.Refresh();
+
+                // Um clique na caixa do cabeçalho: o Mono só levanta o ColumnHeaderMouseClick da grelha.
+                int coluna = grelha.Columns["carteira_pode"].Index;
+                typeof(DataGridView).GetMethod("OnColumnHeaderMouseClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grelha,
+                    new object[] { new DataGridViewCellMouseEventArgs(coluna, -1, 10, grelha.ColumnHeadersHeight / 2, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)) });
+
+                Assert.Equal(new object[] { false, false }, grelha.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[coluna].Value).ToArray());
             }
         }
 
